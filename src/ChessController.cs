@@ -623,7 +623,7 @@ public sealed class ChessController
 		
 		AssertCCEvent("Delegate","SetGameQuality", "1");
 		AssertCCEvent("Delegate","SetPieceQuality", prefPieceQuality.ToString() );
-		AssertCCEvent("Delegate","SetShowEnvEffects", prefShowEnvEffects.ToString() );
+		AssertCCEvent("Delegate","SetShowEnvEffects", Convert.ToInt16(prefShowEnvEffects).ToString() );
 		AssertCCEvent("Delegate","SetMusicVol", prefMusicVol.ToString() );
 		AssertCCEvent("Delegate","SetSFXVol", prefSFXVol.ToString() );
 		

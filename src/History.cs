@@ -42,7 +42,7 @@ public class History {
 	public string histToStr() {
 		// Every field must be non-negative and fit its width (turn up to 999, coords up to 99), or
 		// the digit counts shift and stringToHist misreads the fields that follow.
-		string retStr=turn.ToString("000")+player.ToString("0")+histType.ToString("0")+pieceID.ToString("000")+
+		string retStr=turn.ToString("000")+player.ToString("0")+((short)histType).ToString("0")+pieceID.ToString("000")+
 			value1.ToString("0000")+value2.ToString("0000")+fromPos.x.ToString("00")+fromPos.y.ToString("00");
 		retStr=retStr+toPos.x.ToString("00")+toPos.y.ToString("00")+waypoint1.x.ToString("00")+waypoint1.y.ToString("00")+
 			waypoint2.x.ToString("00")+waypoint2.y.ToString("00");

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The controller and the engine are singletons: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives the start as a user would: scene loaders, frames, typed commands. Frames run faster than
+/// real time; the controller's own 200 ms timer stays real.
+/// </summary>
+static class Play
+{
+	static readonly TextWriter console = Console.Out;
+	static StringWriter log;
+
+	/// <summary>A new run of the program: fresh singletons and statics, prefs in a new folder.</summary>
+	public static void Boot(string dataPath = null)
+	{
+		FreshProgram();
+		Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory("game").FullName;
+		log = new StringWriter();
+		Console.SetOut(TextWriter.Synchronized(log));
+		Host.Boot();
+	}
+
+	public static string Log { get { return log.ToString(); } }
+
+	public static void Do(string command)
+	{
+		string output = Host.Do(command);
+		if (output != null)
+			Console.WriteLine(output);
+	}
+
+	/// <summary>Runs frames for this many seconds of game time.</summary>
+	public static void Wait(float seconds)
+	{
+		for (int i = 0; i < seconds / Host.FrameTime; i++)
+		{
+			Host.Frame();
+			if (i % 4 == 0)
+				Thread.Sleep(1);
+		}
+	}
+
+	/// <summary>Runs frames until the condition holds; false after the real-time bound.</summary>
+	public static bool Until(Func<bool> condition, double realSeconds = 60)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (clock.Elapsed.TotalSeconds < realSeconds)
+		{
+			if (condition())
+				return true;
+			Host.Frame();
+			Thread.Sleep(2);
+		}
+		return condition();
+	}
+
+	public static GameObject Find(string name)
+	{
+		return GameObject.Find(name);
+	}
+
+	public static T Get<T>(string name)
+	{
+		return GameObject.Find(name).GetComponent<T>();
+	}
+
+	public static string Text(string name)
+	{
+		return Get<SpriteText>(name).Text;
+	}
+
+	/// <summary>Intro, then the setup screen with its preview running.</summary>
+	public static void ToSetup(string dataPath = null)
+	{
+		Boot(dataPath);
+		Assert.True(Until(() => Application.loadedLevelName == "GameSetup" && Find("Piece101") != null));
+	}
+
+	/// <summary>From the setup screen: a local game with the seats as set, in Scene0.</summary>
+	public static void StartLocalGame()
+	{
+		Do("press StartLocalGame");
+		Assert.True(Until(() => Application.loadedLevelName == "Scene0" && Find("turnText") != null && Text("turnText") != ""));
+	}
+
+	/// <summary>Seat n (1-4) from its current state to the given one: 0 empty, 1 Human ... 4 Hard.</summary>
+	public static void SetSeat(int seat, int state)
+	{
+		while (Get<UIStateToggleBtn>("configP" + seat).StateNum != state)
+			Do("press configP" + seat);
+	}
+
+	public static object Field(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+	}
+
+	/// <summary>
+	/// What a new run of the program has: the controller and engine as their constructors leave
+	/// them, and the scripts' statics at their initial values.
+	/// </summary>
+	static void FreshProgram()
+	{
+		ChessController controller = ChessController.Instance;
+		System.Timers.Timer timer = (System.Timers.Timer)Field(controller, "gameTimer");
+		if (timer != null)
+			timer.Enabled = false;
+		// Let a tick that is still running (an AI move) finish before the state is replaced.
+		Stopwatch clock = Stopwatch.StartNew();
+		while ((bool)Field(controller, "aiIsWorking") && clock.Elapsed.TotalSeconds < 60)
+			Thread.Sleep(50);
+		Thread.Sleep(300);
+
+		ChessController newController = (ChessController)Activator.CreateInstance(typeof(ChessController), true);
+		ChessEngine engine = ChessEngine.Instance;
+		engine.CETargetComplete -= newController.engineTargetingComplete;
+		engine.CEInCheckChange -= newController.engineCheckChangeState;
+		engine.CECheckmateComplete -= newController.engineCheckmateUpdateComplete;
+		engine.CEAIHasMove -= newController.engineAIHasMove;
+		CopyFields(newController, controller, false);
+		CopyFields(Activator.CreateInstance(typeof(ChessEngine), true), engine, true);
+
+		if (statics == null)
+		{
+			statics = new Dictionary<FieldInfo, object>();
+			foreach (Type type in new[] { typeof(Globals), typeof(GameSetup), typeof(GUIScript) })
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+					statics[field] = field.GetValue(null);
+		}
+		foreach (KeyValuePair<FieldInfo, object> entry in statics)
+			entry.Key.SetValue(null, entry.Value is Array ? ((Array)entry.Value).Clone() : entry.Value);
+	}
+
+	static Dictionary<FieldInfo, object> statics;
+
+	static void CopyFields(object from, object to, bool keepEvents)
+	{
+		foreach (FieldInfo field in from.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			if (keepEvents && typeof(Delegate).IsAssignableFrom(field.FieldType))
+				continue;
+			field.SetValue(to, field.GetValue(from));
+		}
+	}
+}
