@@ -855,7 +855,7 @@ public sealed class ChessController
 					  lastSequence.Clear();
 					  lastSequence.Add(new TouchEvent(touchType, touchPoint.x, touchPoint.y, fromPlayer));
 					}
-					else {
+					else if (itemSelected != 0) {
 					  // We've tapped a target of the last piece touched.
 					  Coord pTo = new Coord(theEngine.positionForPiece(ptIn).x, theEngine.positionForPiece(ptIn).y);
 						

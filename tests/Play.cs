@@ -58,7 +58,8 @@ static class Play
 			if (condition())
 				return true;
 			Host.Frame();
-			Thread.Sleep(2);
+			// About twice real time: a human move stays well inside a 75 s move timer.
+			Thread.Sleep(15);
 		}
 		return condition();
 	}
@@ -82,6 +83,7 @@ static class Play
 	public static void ToSetup(string dataPath = null)
 	{
 		Boot(dataPath);
+		Wait(14.5f);
 		Assert.True(Until(() => Application.loadedLevelName == "GameSetup" && Find("Piece101") != null));
 	}
 
@@ -97,6 +99,48 @@ static class Play
 	{
 		while (Get<UIStateToggleBtn>("configP" + seat).StateNum != state)
 			Do("press configP" + seat);
+	}
+
+	/// <summary>Purple (seat 1) against Blue (seat 2), both human, until the first seat is to move.</summary>
+	public static void TwoSeatGame()
+	{
+		ToSetup();
+		SetSeat(3, 0);
+		SetSeat(4, 0);
+		StartLocalGame();
+		Assert.True(Until(() => Text("playerIndicator") != ""));
+	}
+
+	/// <summary>The seat (1-4) the indicator names, 0 for none.</summary>
+	public static int Seat()
+	{
+		string text = Text("playerIndicator");
+		return text == "" ? 0 : int.Parse(text.Substring(7, 1));
+	}
+
+	/// <summary>A human move: select the piece, tap the target marker or piece, confirm.</summary>
+	public static void Move(string piece, string target)
+	{
+		int seat = Seat();
+		Select(piece);
+		Assert.True(Until(() => Find(target) != null));
+		Do("tap " + target);
+		Assert.True(Until(() => Get<UIBistateInteractivePanel>("moveConfirmPanel").isShowing));
+		Do("press ConfirmButton");
+		Assert.True(Until(() => Seat() != 0 && Seat() != seat));
+	}
+
+	public static void Select(string piece)
+	{
+		Do("tap " + piece);
+		Assert.True(Until(() => Get<PieceScript>(piece).isSelected));
+	}
+
+	/// <summary>Where the engine has the piece, as "x,y".</summary>
+	public static string Square(short pieceID)
+	{
+		Coord at = ChessEngine.Instance.positionForPiece(pieceID);
+		return at.x + "," + at.y;
 	}
 
 	public static object Field(object target, string name)
