@@ -95,6 +95,8 @@ public static class Scenes
 		setupDelegate.globalObj = globals;
 
 		GameObject camera = MainCamera();
+		camera.transform.position = new Vector3(0f, 10f, -22f);
+		camera.transform.LookAt(Vector3.zero);
 		GameSetupCamera setupCamera = camera.AddComponent<GameSetupCamera>();
 		setupCamera.fireWorld = new Texture();
 		setupCamera.waterWorld = new Texture();

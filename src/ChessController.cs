@@ -130,7 +130,7 @@ public sealed class ChessController
 	bool turnTimeout;
 	bool endGame;
 	bool scoresReported;
-	short movementType;
+	short movementType { get { return theEngine.movementType; } set { theEngine.movementType = value; } }
 	
 	short turnCounter;
 	short gameState;

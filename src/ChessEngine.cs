@@ -15,7 +15,7 @@ public sealed class ChessEngine
     private Int64 targetIterations;
     private Int64 targetTotTime;
 
-    private Int16 movementType;
+    public Int16 movementType;
 
 #region UpdateTargeting_Vars	
     

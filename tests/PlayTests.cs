@@ -1,0 +1,167 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 14 to 19: game end, review, tools panel, free movement, board camera, exit.</summary>
+public class PlayTests
+{
+	/// <summary>A pawn move for seat 1 (Purple) or 2 (Blue): piece, target, start and end cells.</summary>
+	static readonly string[][] pawnMoves = {
+		null,
+		new[] { "Piece113", "Target0406", "4,4", "4,6" },
+		new[] { "Piece130", "Target0108", "1,9", "1,8" } };
+
+	static bool Shown(string panel)
+	{
+		return Play.Get<UIBistateInteractivePanel>(panel).isShowing;
+	}
+
+	/// <summary>Whether the piece object stands on the cell "x,y".</summary>
+	static bool At(string piece, string cell)
+	{
+		string[] xy = cell.Split(',');
+		Vector3 expected = Globals.xyToPosition(new Vector2(float.Parse(xy[0]), float.Parse(xy[1])));
+		Vector3 actual = Play.Find(piece).transform.position;
+		return (expected - actual).magnitude < 0.01f;
+	}
+
+	[Fact]
+	public void TheTurnLimitEndsTheGameWithVictoryAndTheBigScoreboard()
+	{
+		Play.ToSetup();
+		Play.SetSeat(1, 2);
+		Play.SetSeat(2, 2);
+		Play.SetSeat(3, 0);
+		Play.SetSeat(4, 0);
+		Play.StartLocalGame();
+
+		Assert.True(Play.Until(() => Shown("bigScoreboard"), 300));
+		Assert.Equal("Turn 20/20", Play.Text("turnText"));
+		Assert.Contains("PlayEndGame", Play.Log);
+		Assert.True(Play.Get<AudioSource>("endGameAudio").isPlaying);
+		Assert.True(Play.Find("p1EndGameEffect(Clone)") != null || Play.Find("p2EndGameEffect(Clone)") != null);
+		Assert.True(Shown("page0"));
+		Assert.Matches("Player \\d  Score \\d{3}  Kings 0  Alive  Rank 1  Points \\d\\d", Play.Text("bigScoreboardRows0"));
+		Assert.Contains("Rank", Play.Text("bigScoreboardRows1"));
+	}
+
+	[Fact]
+	public void ReviewStepsThroughWholeTurnsAndPlayResumesAtTheEnd()
+	{
+		Play.TwoSeatGame();
+		string[] first = pawnMoves[Play.Seat()];
+		string[] second = pawnMoves[3 - Play.Seat()];
+		Play.Move(first[0], first[1]);
+		Play.Move(second[0], second[1]);
+
+		Play.Do("press RewindMove");
+		Assert.True(Play.Until(() => At(second[0], second[2]) && At(first[0], first[3])));
+		Assert.True(Shown("forwardButtonPanel"));
+		Play.Do("press RewindMove");
+		Assert.True(Play.Until(() => At(first[0], first[2])));
+		Assert.False(Shown("rewindButtonPanel"));
+		// Review only shows the past: the engine keeps the position.
+		Assert.Equal(first[3], Play.Square(short.Parse(first[0].Substring(5))));
+
+		Play.Do("press ForwardMove");
+		Assert.True(Play.Until(() => At(first[0], first[3]) && At(second[0], second[2])));
+		Play.Do("press GoToEnd");
+		Assert.True(Play.Until(() => At(second[0], second[3])));
+		Assert.False(Shown("forwardButtonPanel"));
+		Play.Do("press GoToStart");
+		Assert.True(Play.Until(() => At(first[0], first[2]) && At(second[0], second[2])));
+		Play.Do("press GoToEnd");
+		Assert.True(Play.Until(() => At(first[0], first[3]) && At(second[0], second[3])));
+
+		Play.Move(first[0] == "Piece113" ? "Piece112" : "Piece131", first[0] == "Piece113" ? "Target0305" : "Target0208");
+	}
+
+	[Fact]
+	public void TheToolsPanelShowsPagesChangesSeatsAtTurnEndAndHasASecretPage()
+	{
+		Play.TwoSeatGame();
+		Play.Do("press ToggleToolsPanel");
+		Assert.True(Shown("toolsPanel"));
+		Assert.True(Shown("page0"));
+		Play.Do("press ShowPage2");
+		Assert.True(Shown("page2"));
+		Assert.False(Shown("page0"));
+
+		int first = Play.Seat();
+		Play.Do("press IncP" + (3 - first) + "Controller");
+		Assert.EndsWith("Player " + (3 - first) + " [#FFFFFF]Easy", Play.Get<UIButton>("p" + (3 - first) + "CB").Text);
+		Assert.DoesNotContain("AI Has Move", Play.Log);
+		Play.Move(pawnMoves[first][0], pawnMoves[first][1]);
+		// The other seat is now played by the AI, and it is the first seat's turn again.
+		Assert.True(Play.Until(() => Play.Log.Contains("AI Has Move") && Play.Seat() == first));
+
+		Play.Do("press ToggleToolsPanel");
+		Play.Do("press ToggleToolsPanel");
+		Assert.False(Shown("page1"));
+		foreach (string press in new[] { "1", "1", "2", "1" })
+			Play.Do("press ControllerPress" + press);
+		Assert.True(Shown("page1"));
+	}
+
+	[Fact]
+	public void FreeMovementLetsAPieceGoAnywhereAndStopsCheckmateScoring()
+	{
+		Play.TwoSeatGame();
+		Play.Do("press SetMovement");
+		Assert.Equal("Free", Play.Get<UIButton>("moveButton").Text);
+		int checks = Regex.Matches(Play.Log, "Checkmate update complete").Count;
+		int first = Play.Seat();
+		Play.Move(pawnMoves[first][0], pawnMoves[first][1]);
+
+		// A rook still walled in by its own pieces may now go to the middle of the board.
+		string rook = first == 1 ? "Piece121" : "Piece101";
+		Play.Move(rook, "Target0707");
+		Assert.Equal("7,7", Play.Square(short.Parse(rook.Substring(5))));
+		Assert.Equal(checks, Regex.Matches(Play.Log, "Checkmate update complete").Count);
+	}
+
+	[Fact]
+	public void TheBoardTurnsToAPlayerOrWithADragAndTheSetupCameraOrbits()
+	{
+		Play.ToSetup();
+		Transform setupCamera = Play.Find("mainCamera").transform;
+		Vector3 before = setupCamera.position;
+		Play.Wait(2f);
+		Assert.True((setupCamera.position - before).magnitude > 0.5f);
+		Assert.Equal(before.y, setupCamera.position.y, 3);
+		Play.SetSeat(3, 0);
+		Play.SetSeat(4, 0);
+		Play.Do("press StartLocalGame");
+		Play.Wait(0.5f);
+		Assert.True(setupCamera.position.y > before.y + 0.3f);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Text("turnText") != ""));
+
+		Transform camera = Play.Find("mainCamera").transform;
+		Play.Do("tap Home_2");
+		Play.Wait(2.5f);
+		Assert.Equal(-13.9f, camera.position.x, 1);
+		Assert.Equal(13.93f, camera.position.z, 1);
+
+		Play.Do("drag 300 400 600 420");
+		Play.Wait(0.4f);
+		Vector3 dragged = camera.position;
+		Assert.True((dragged - new Vector3(-13.9f, dragged.y, 13.93f)).magnitude > 1f);
+		Play.Wait(0.5f);
+		Assert.True((camera.position - dragged).magnitude > 0.05f);
+	}
+
+	[Fact]
+	public void EndGameFadesTheMusicAndReturnsToTheSetupScreenWithItsPreview()
+	{
+		Play.TwoSeatGame();
+		AudioSource music = Play.Get<AudioSource>("Soundtrack");
+		Play.Wait(3f);
+		float volume = music.volume;
+		Play.Do("press EndGame");
+		Play.Wait(0.5f);
+		Assert.True(music.volume < volume / 2);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "GameSetup"));
+		int moves = Regex.Matches(Play.Log, "AI Has Move").Count;
+		Assert.True(Play.Until(() => Regex.Matches(Play.Log, "AI Has Move").Count > moves + 2));
+	}
+}
