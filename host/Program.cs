@@ -144,6 +144,8 @@ public static class Host
 			text.Append(" mesh=" + meshFilter.mesh.name);
 		if (go.audio != null)
 			text.Append(" volume=" + go.audio.volume.ToString("F3") + (go.audio.isPlaying ? " playing" : ""));
+		if (go.particleEmitter != null)
+			text.Append(" emit=" + go.particleEmitter.emit);
 		if (go.light != null)
 			text.Append(" light=" + go.light.intensity.ToString("F2") + (go.light.enabled ? "" : " off"));
 		return text.ToString();

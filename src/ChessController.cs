@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Timers;
 using UnityEngine;
 
@@ -254,13 +255,23 @@ public sealed class ChessController
 		
 		gameState = 0;
 		
-		// Set the variables based on default values or from saved prefs file.  Eventually.
+		// Set the variables from the saved prefs file where there is one, else from default values.
 		prefPieceQuality = 2;
 		prefShowEnvEffects = true;
 		hardwareType = 3;
 		prefMusicVol  = 0.5f;
 		prefSFXVol    = 1.0f;
 		prefShowGettingStarted = 0;
+		
+		if (File.Exists(prefsPath()))
+		{
+			string[] prefs = File.ReadAllLines(prefsPath());
+			prefPieceQuality = short.Parse(prefs[0]);
+			prefShowEnvEffects = (prefs[1] == "1");
+			prefMusicVol = float.Parse(prefs[2]);
+			prefSFXVol = float.Parse(prefs[3]);
+			prefShowGettingStarted = short.Parse(prefs[4]);
+		}
 		
 		// 4-player game options
 		numPlayers     = holdPlayers;
@@ -676,8 +687,24 @@ public sealed class ChessController
 		}
 	}
 
+	/// <summary>
+	/// Keeps the current settings from Globals, one a line: piece quality, environment effects,
+	/// music and sound volume, getting started.
+	/// </summary>
 	public void savePrefs()
 	{
+		Directory.CreateDirectory(Application.persistentDataPath);
+		File.WriteAllLines(prefsPath(), new string[] {
+			Globals.pieceQuality.ToString(),
+			Globals.envEffects.ToString(),
+			Globals.musicVol.ToString(),
+			Globals.sfxVol.ToString(),
+			Globals.gettingStarted.ToString() });
+	}
+	
+	private string prefsPath()
+	{
+		return Path.Combine(Application.persistentDataPath, "prefs.txt");
 	}
 	
 	public void setDeviceToken(string dToken)

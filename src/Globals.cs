@@ -755,7 +755,7 @@ public class Globals : MonoBehaviour {
 	public void ChangeAllPiecesMeshQuality() {
 		foreach(KeyValuePair<string, GameObject> piece in thePieces) {
 			GameObject aPiece = piece.Value.gameObject;
-			if(aPiece != null) {
+			if(thePiecesType.ContainsKey(piece.Key)) {
 				ChangePieceMeshQuality(aPiece, thePiecesType[piece.Key]);
 			}
 		}

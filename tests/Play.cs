@@ -83,8 +83,18 @@ static class Play
 	public static void ToSetup(string dataPath = null)
 	{
 		Boot(dataPath);
+		PastIntro();
+	}
+
+	public static void PastIntro()
+	{
 		Wait(14.5f);
 		Assert.True(Until(() => Application.loadedLevelName == "GameSetup" && Find("Piece101") != null));
+	}
+
+	public static bool Shown(string panel)
+	{
+		return Get<UIBistateInteractivePanel>(panel).isShowing;
 	}
 
 	/// <summary>From the setup screen: a local game with the seats as set, in Scene0.</summary>
