@@ -18,6 +18,7 @@ static class Play
 {
 	static readonly TextWriter console = Console.Out;
 	static StringWriter log;
+	static TextWriter syncLog;
 
 	/// <summary>A new run of the program: fresh singletons and statics, prefs in a new folder.</summary>
 	public static void Boot(string dataPath = null)
@@ -25,11 +26,20 @@ static class Play
 		FreshProgram();
 		Application.persistentDataPath = dataPath ?? Directory.CreateTempSubdirectory("game").FullName;
 		log = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(log));
+		syncLog = TextWriter.Synchronized(log);
+		Console.SetOut(syncLog);
 		Host.Boot();
 	}
 
-	public static string Log { get { return log.ToString(); } }
+	/// <summary>What the game logged in this run; the timer thread writes to it too.</summary>
+	public static string Log
+	{
+		get
+		{
+			lock (syncLog)
+				return log.ToString();
+		}
+	}
 
 	public static void Do(string command)
 	{

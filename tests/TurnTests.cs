@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>Jobs 8, 9, 10, 11 and 13: turns in Scene0, human and AI.</summary>
 public class TurnTests
 {
-	/// <summary>Plays the purple moves in order; Blue answers each with the next of its own moves.</summary>
+	/// <summary>Plays the purple moves in order, Blue answering with its own, until Purple is to move.</summary>
 	static void PurpleMoves(string[][] purple, string[][] blue)
 	{
 		int p = 0, b = 0;
@@ -24,6 +24,8 @@ public class TurnTests
 				p++;
 			}
 		}
+		if (Play.Seat() == 2)
+			Play.Move(blue[b][0], blue[b][1]);
 	}
 
 	static bool Shown(string panel)
@@ -71,8 +73,6 @@ public class TurnTests
 		Play.TwoSeatGame();
 		PurpleMoves(new[] { new[] { "Piece113", "Target0406" } },
 			new[] { new[] { "Piece132", "Target0307" }, new[] { "Piece130", "Target0108" } });
-		if (Play.Seat() == 2)
-			Play.Move("Piece132", "Target0307");
 
 		Play.Select("Piece113");
 		Assert.True(Play.Until(() => Play.Get<PieceScript>("Piece132").isAttackable));
@@ -112,8 +112,6 @@ public class TurnTests
 		Play.TwoSeatGame();
 		PurpleMoves(new[] { new[] { "Piece113", "Target0606" }, new[] { "Piece113", "Target0808" }, new[] { "Piece113", "Target0909" } },
 			new[] { new[] { "Piece130", "Target0108" }, new[] { "Piece131", "Target0208" }, new[] { "Piece132", "Target0308" }, new[] { "Piece133", "Target0408" } });
-		if (Play.Seat() == 2)
-			Play.Move("Piece134", "Target0510");
 
 		Play.Select("Piece113");
 		Assert.True(Play.Until(() => Play.Find("Target1010") != null));
