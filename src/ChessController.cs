@@ -28,6 +28,7 @@ public sealed class ChessController
 	
 	List<History> playHistory = new List<History>();
 	List<History> restoreHistory = new List<History>();
+	List<string> savedGame;		// a loaded game, taken up by the next preInitGame
 	
 	string lastTargetingString;
 	
@@ -418,6 +419,29 @@ public sealed class ChessController
 		theEngine.setKingInCheck(false, false, false, false);
 		theEngine.setKingInCheckBy(-1, -1, -1, -1);
 		
+		// A loaded game: its state, and its history for the staged restore that gameLoop runs.
+		if (savedGame != null)
+		{
+			turnCounter = short.Parse(savedGame[0].Substring(2, 3));
+			gameIsOver = (savedGame[0].Substring(5, 1) == "1");
+			playerTurn = short.Parse(savedGame[2]);
+			string[] scores = savedGame[3].Split(' ');
+			string[] kings = savedGame[4].Split(' ');
+			string[] alive = savedGame[5].Split(' ');
+			for (short index = 0; index < 4; index++)
+			{
+				playerScore[index] = short.Parse(scores[index]);
+				numKings[index] = short.Parse(kings[index]);
+				stillAlive[index] = bool.Parse(alive[index]);
+			}
+			translateStringArrayToPlayHistory(savedGame.GetRange(6, savedGame.Count - 6));
+			loadGameFromDisk = true;
+			gameLoadedFromDisk = true;
+			gameRestoreStage = 0;
+			curHistIdx = -1;
+			savedGame = null;
+		}
+		
 		AssertCCEvent("GUI","EngineReady", prefShowGettingStarted.ToString() );
 	}
 	
@@ -705,6 +729,44 @@ public sealed class ChessController
 	private string prefsPath()
 	{
 		return Path.Combine(Application.persistentDataPath, "prefs.txt");
+	}
+	
+	/// <summary>
+	/// A game as lines, everything a restore needs: the seat/variation key, turn (3 digits) and game
+	/// over; the game vars as changeGameVars takes them; the seat to move; scores and kings by
+	/// scoring slot; alive by seat; then the history records.
+	/// </summary>
+	public List<string> getSavedGame()
+	{
+		int gameKey = (gameVariation - 1) << 4;
+		string theGameVars = numPlayers.ToString() + gameVariation.ToString();
+		for (short index = 0; index < 4; index++)
+		{
+			if (playerSeated[index])
+				gameKey += 1 << index;
+			theGameVars += (playerController[index] + 1).ToString();
+		}
+		theGameVars += isOnlinePlayer.ToString() + holdGameLengthVar.ToString() + holdTurnLengthVar.ToString() + startingPos.ToString();
+		
+		List<string> lines = new List<string>();
+		lines.Add(gameKey.ToString("00") + turnCounter.ToString("000") + Convert.ToInt16(gameIsOver).ToString());
+		lines.Add(theGameVars);
+		lines.Add(playerTurn.ToString());
+		lines.Add(string.Join(" ", playerScore));
+		lines.Add(string.Join(" ", numKings));
+		lines.Add(string.Join(" ", stillAlive));
+		lines.AddRange(translatePlayHistoryToStringArray());
+		return lines;
+	}
+	
+	/// <summary>
+	/// Starts a game from getSavedGame's lines: the game vars go through changeGameVars, and the
+	/// next preInitGame takes up the rest.
+	/// </summary>
+	public void loadSavedGame(List<string> lines)
+	{
+		savedGame = lines;
+		changeGameVars(lines[1]);
 	}
 	
 	public void setDeviceToken(string dToken)
@@ -1271,7 +1333,7 @@ public sealed class ChessController
 		  // restoreSavedGame acts only at stages 1, 8 and 13.
 		  if (!gameIsOver | isTurnBasedGame) {
 			gameRestoreStage ++;
-
+			restoreSavedGame();
 		  }
 		  else {
 			gameRestoring = false;

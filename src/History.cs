@@ -40,13 +40,14 @@ public class History {
 	/// reads the same offsets.
 	/// </summary>
 	public string histToStr() {
-		// Every field must be non-negative and fit its width (turn up to 999, coords up to 99), or
-		// the digit counts shift and stringToHist misreads the fields that follow.
+		// Every field must fit its width (turn up to 999, coords -9 to 99, values -999 to 9999): a
+		// negative value keeps the width with its minus sign, as off-board (-1) coords and "no
+		// player" (-1) values need. Otherwise stringToHist misreads the fields that follow.
 		string retStr=turn.ToString("000")+player.ToString("0")+((short)histType).ToString("0")+pieceID.ToString("000")+
-			value1.ToString("0000")+value2.ToString("0000")+fromPos.x.ToString("00")+fromPos.y.ToString("00");
-		retStr=retStr+toPos.x.ToString("00")+toPos.y.ToString("00")+waypoint1.x.ToString("00")+waypoint1.y.ToString("00")+
-			waypoint2.x.ToString("00")+waypoint2.y.ToString("00");
-		retStr=retStr+fromVal.ToString("0000")+toVal.ToString("0000")+fromVal2.ToString("0000")+toVal2.ToString("0000");
+			value1.ToString("0000;-000")+value2.ToString("0000;-000")+fromPos.x.ToString("00;-0")+fromPos.y.ToString("00;-0");
+		retStr=retStr+toPos.x.ToString("00;-0")+toPos.y.ToString("00;-0")+waypoint1.x.ToString("00;-0")+waypoint1.y.ToString("00;-0")+
+			waypoint2.x.ToString("00;-0")+waypoint2.y.ToString("00;-0");
+		retStr=retStr+fromVal.ToString("0000;-000")+toVal.ToString("0000;-000")+fromVal2.ToString("0000;-000")+toVal2.ToString("0000;-000");
 		if(fromBool) {
 			retStr=retStr+"1";
 		} else {

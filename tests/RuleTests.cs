@@ -107,7 +107,7 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void HistoryRecordsRoundTripThroughTheirText()
+	public void HistoryRecordsRoundTripThroughTheirTextOffBoardAndNoPlayerValuesToo()
 	{
 		History record = new History();
 		record.turn = 12;
@@ -116,10 +116,10 @@ public class RuleTests
 		record.pieceID = 148;
 		record.value1 = 2;
 		record.fromPos = new Coord(10, 11);
-		record.toPos = new Coord(0, 13);
+		record.toPos = new Coord(-1, 0);
 		record.waypoint1 = new Coord(7, 7);
 		record.waypoint2 = new Coord(0, 0);
-		record.fromVal = 9;
+		record.fromVal = -1;
 		record.toVal = 3;
 		record.toVal2 = 2;
 		record.fromBool = true;
@@ -130,7 +130,9 @@ public class RuleTests
 		back.stringToHist(text);
 		Assert.Equal(History.historyType.kKingInCheck, back.histType);
 		Assert.Equal(148, back.pieceID);
-		Assert.Equal(13, back.toPos.y);
+		Assert.Equal(-1, back.toPos.x);
+		Assert.Equal(-1, back.fromVal);
+		Assert.Equal(3, back.toVal);
 		Assert.True(back.fromBool);
 		Assert.False(back.toBool);
 		Assert.Equal(text, back.histToStr());
