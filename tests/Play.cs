@@ -102,6 +102,14 @@ static class Play
 		Assert.True(Until(() => Application.loadedLevelName == "GameSetup" && Find("Piece101") != null));
 	}
 
+	/// <summary>A new run of the program in the full edition, on the setup screen.</summary>
+	public static void FullEdition(string dataPath)
+	{
+		Boot(dataPath);
+		Globals.liteIsEnabled = 0;
+		PastIntro();
+	}
+
 	public static bool Shown(string panel)
 	{
 		return Get<UIBistateInteractivePanel>(panel).isShowing;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -23,6 +25,59 @@ public class PlayTests
 		Vector3 expected = Globals.xyToPosition(new Vector2(float.Parse(xy[0]), float.Parse(xy[1])));
 		Vector3 actual = Play.Find(piece).transform.position;
 		return (expected - actual).magnitude < 0.01f;
+	}
+
+	/// <summary>A history record that moves a piece from one cell to another, in turn 1.</summary>
+	static string MoveRecord(short pieceID, short fromX, short fromY, short toX, short toY)
+	{
+		History record = new History();
+		record.turn = 1;
+		record.pieceID = pieceID;
+		record.fromPos = new Coord(fromX, fromY);
+		record.toPos = new Coord(toX, toY);
+		record.waypoint1 = new Coord(fromX, fromY);
+		record.waypoint2 = new Coord(0, 0);
+		return record.histToStr();
+	}
+
+	[Fact]
+	public void CheckmateRunsTheDeathKnellScoresTheKingAndTakesTheSeatOut()
+	{
+		// A saved three-seat game, Purple to move, in which Blue has only its king, on (0,7), with
+		// Purple's rooks on (4,10) and (1,5): Purple's rook to (0,10) mates.
+		string data = Directory.CreateTempSubdirectory("game").FullName;
+		List<string> save = new List<string> { "2026-12-14 10:00", "070030", "3111100530", "0", "0 0 0 0", "0 0 0 0", "True True True False" };
+		short[][] blueStarts = { new short[] { 0, 10 }, new short[] { 3, 13 }, new short[] { 0, 9 }, new short[] { 4, 13 },
+			new short[] { 1, 10 }, new short[] { 3, 12 }, new short[] { 2, 10 }, null, new short[] { 3, 10 }, new short[] { 1, 9 },
+			new short[] { 2, 9 }, new short[] { 3, 9 }, new short[] { 4, 9 }, new short[] { 4, 10 }, new short[] { 4, 11 }, new short[] { 4, 12 } };
+		for (short id = 121; id <= 136; id++)
+			if (id != 128)
+				save.Add(MoveRecord(id, blueStarts[id - 121][0], blueStarts[id - 121][1], -1, 0));
+		save.Add(MoveRecord(128, 3, 11, 0, 7));
+		save.Add(MoveRecord(101, 0, 3, 4, 10));
+		save.Add(MoveRecord(102, 3, 0, 1, 5));
+		File.WriteAllLines(Path.Combine(data, "game0.txt"), save);
+
+		Play.FullEdition(data);
+		Play.Do("press LoadGame");
+		Play.Do("press LoadSlot0/LoadSlotButton");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Shown("rewindButtonPanel")));
+		Assert.True(At("Piece128", "0,7"));
+
+		Play.Move("Piece101", "Target0010");
+		Assert.True(Play.Until(() => Play.Log.Contains("Piece128 - SetPlayerInCheck - 100")));
+		Assert.True(Play.Until(() => Play.Get<AudioSource>("deathKnellAudio").isPlaying));
+		Assert.Equal(6f, Play.Find("KingSpot").transform.position.y);
+		Assert.False(Play.Get<PieceScript>("Piece128").isAttackable);
+		Assert.True(Play.Until(() => Play.Get<PieceScript>("Piece128").isAttackable));
+
+		// The mating seat scores the king; the mated seat's pieces leave and it is out.
+		Assert.True(Play.Until(() => Play.Text("scoreTexts0") == "Score 010  Kings 1"));
+		Assert.Equal("Score 000  Kings 0  Out", Play.Text("scoreTexts1"));
+		Assert.True(Play.Until(() => Play.Find("Piece128").transform.position.y < -2f));
+		Assert.NotNull(Play.Find("Graveyard010"));
+		// Green is next, with a move timer shortened for two seats left.
+		Assert.True(Play.Until(() => Play.Seat() == 3 && Play.Log.Contains("ResetMoveTimer - 65")));
 	}
 
 	[Fact]

@@ -5,14 +5,6 @@ using Xunit;
 /// <summary>Jobs 20, 21 and 22, behind the lite check: save, load, online buttons.</summary>
 public class SaveTests
 {
-	/// <summary>A new run of the program in the full edition, on the setup screen.</summary>
-	static void FullEdition(string data)
-	{
-		Play.Boot(data);
-		Globals.liteIsEnabled = 0;
-		Play.PastIntro();
-	}
-
 	static string Slot(int slot, string label)
 	{
 		return Play.Text("LoadSlot" + slot + "/" + label);
@@ -48,7 +40,7 @@ public class SaveTests
 		Play.Do("press SaveGameButton");
 		Assert.False(Play.Shown("page3"));
 
-		FullEdition(data);
+		Play.FullEdition(data);
 		Play.SetSeat(3, 0);
 		Play.SetSeat(4, 0);
 		Play.StartLocalGame();
@@ -83,13 +75,13 @@ public class SaveTests
 		Play.ToSetup(data);
 		Assert.False(Play.Get<UIButton>("LoadGame").controlIsEnabled);
 
-		FullEdition(data);
+		Play.FullEdition(data);
 		PurpleCaptures();
 		Play.Do("press SaveGameButton");
 		Play.Do("press LoadSlot0/LoadSlotButton");
 		Assert.True(Play.Until(() => Slot(0, "LoadLastTurn") != "0" && Slot(0, "LoadLastTurn") != ""));
 
-		FullEdition(data);
+		Play.FullEdition(data);
 		Play.Do("press LoadGame");
 		Assert.True(Play.Shown("loadGamePanel"));
 		Assert.True(Play.Until(() => Slot(0, "LoadName") == "Dark Sea, Dark Skies"));
@@ -113,7 +105,7 @@ public class SaveTests
 	public void AFinishedGameOpensInReview()
 	{
 		string data = Directory.CreateTempSubdirectory("game").FullName;
-		FullEdition(data);
+		Play.FullEdition(data);
 		Play.SetSeat(1, 2);
 		Play.SetSeat(2, 2);
 		Play.SetSeat(3, 0);
@@ -127,7 +119,7 @@ public class SaveTests
 		Play.Do("press LoadSlot3/LoadSlotButton");
 		Assert.True(Play.Until(() => Slot(3, "LoadGameIsOver") == "X"));
 
-		FullEdition(data);
+		Play.FullEdition(data);
 		Play.Do("press LoadGame");
 		Play.Do("press LoadSlot3/LoadSlotButton");
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Shown("forwardButtonPanel")));
@@ -147,7 +139,7 @@ public class SaveTests
 		Play.Wait(0.5f);
 		Assert.DoesNotContain("LocalPlayerAuthenticated", Play.Log);
 
-		FullEdition(null);
+		Play.FullEdition(null);
 		Assert.True(Play.Get<UIButton>("Authenticate").controlIsEnabled);
 		Play.Do("press Authenticate");
 		Assert.True(Play.Until(() => Play.Log.Contains("GUI - LocalPlayerAuthenticated - ")));
