@@ -77,6 +77,7 @@ public class SaveTests
 
 		Play.FullEdition(data);
 		PurpleCaptures();
+		string turn = Play.Text("turnText");
 		Play.Do("press SaveGameButton");
 		Play.Do("press LoadSlot0/LoadSlotButton");
 		Assert.True(Play.Until(() => Slot(0, "LoadLastTurn") != "0" && Slot(0, "LoadLastTurn") != ""));
@@ -96,7 +97,7 @@ public class SaveTests
 		Assert.True(Play.Until(() => Play.Find("Piece113").transform.position.x == Globals.xyToPosition(new Vector2(3, 7)).x));
 		Assert.NotNull(Play.Find("Graveyard000"));
 		Assert.Contains("Score 001", Play.Text("scoreTexts0") + Play.Text("scoreTexts1"));
-		Assert.Equal("Turn 2/40", Play.Text("turnText"));
+		Assert.Equal(turn, Play.Text("turnText"));
 		Play.Move("Piece131", "Target0208");
 		Assert.Equal(1, Play.Seat());
 	}
