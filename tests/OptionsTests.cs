@@ -52,8 +52,7 @@ public class OptionsTests
 	{
 		string data = Directory.CreateTempSubdirectory("game").FullName;
 		Play.ToSetup(data);
-		Play.SetSeat(2, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(1, 0, 1, 0);
 		Play.Do("press Settings");
 		Play.Do("press TogglePieceQuality");
 		Assert.Equal("rook4", Mesh("Piece101"));

@@ -122,6 +122,13 @@ static class Play
 		Assert.True(Until(() => Application.loadedLevelName == "Scene0" && Find("turnText") != null && Text("turnText") != ""));
 	}
 
+	/// <summary>Each seat's toggle to the given state, seats 1 to 4 in order.</summary>
+	public static void Seats(params int[] states)
+	{
+		for (int seat = 1; seat <= states.Length; seat++)
+			SetSeat(seat, states[seat - 1]);
+	}
+
 	/// <summary>Seat n (1-4) from its current state to the given one: 0 empty, 1 Human ... 4 Hard.</summary>
 	public static void SetSeat(int seat, int state)
 	{
@@ -133,8 +140,7 @@ static class Play
 	public static void TwoSeatGame()
 	{
 		ToSetup();
-		SetSeat(3, 0);
-		SetSeat(4, 0);
+		Seats(1, 1, 0, 0);
 		StartLocalGame();
 		Assert.True(Until(() => Text("playerIndicator") != ""));
 	}

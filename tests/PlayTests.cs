@@ -84,10 +84,7 @@ public class PlayTests
 	public void TheTurnLimitEndsTheGameWithVictoryAndTheBigScoreboard()
 	{
 		Play.ToSetup();
-		Play.SetSeat(1, 2);
-		Play.SetSeat(2, 2);
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(2, 2, 0, 0);
 		Play.StartLocalGame();
 
 		Assert.True(Play.Until(() => Shown("bigScoreboard"), 300));
@@ -184,8 +181,7 @@ public class PlayTests
 		Play.Wait(2f);
 		Assert.True((setupCamera.position - before).magnitude > 0.5f);
 		Assert.Equal(before.y, setupCamera.position.y, 3);
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(1, 1, 0, 0);
 		Play.Do("press StartLocalGame");
 		Play.Wait(0.5f);
 		Assert.True(setupCamera.position.y > before.y + 0.3f);

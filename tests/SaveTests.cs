@@ -18,8 +18,7 @@ public class SaveTests
 	/// <summary>Purple and Blue have each moved a pawn, and Purple has taken Blue's.</summary>
 	static void PurpleCaptures()
 	{
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(1, 1, 0, 0);
 		Play.StartLocalGame();
 		Assert.True(Play.Until(() => Play.Seat() != 0));
 		if (Play.Seat() == 2)
@@ -34,15 +33,13 @@ public class SaveTests
 	{
 		string data = Directory.CreateTempSubdirectory("game").FullName;
 		Play.ToSetup(data);
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(1, 1, 0, 0);
 		Play.StartLocalGame();
 		Play.Do("press SaveGameButton");
 		Assert.False(Play.Shown("page3"));
 
 		Play.FullEdition(data);
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(1, 1, 0, 0);
 		Play.StartLocalGame();
 		Assert.True(Play.Until(() => Play.Seat() != 0));
 		Play.Move(Play.Seat() == 1 ? "Piece113" : "Piece130", Play.Seat() == 1 ? "Target0406" : "Target0108");
@@ -107,10 +104,7 @@ public class SaveTests
 	{
 		string data = Directory.CreateTempSubdirectory("game").FullName;
 		Play.FullEdition(data);
-		Play.SetSeat(1, 2);
-		Play.SetSeat(2, 2);
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(2, 2, 0, 0);
 		Play.Do("press EditRules");
 		Play.Do("press cbTurns5");
 		Play.Do("press RulesDone");

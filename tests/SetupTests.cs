@@ -56,8 +56,7 @@ public class SetupTests
 	public void StartingALocalGameOpensTheBoardWithTheChosenSeats()
 	{
 		Play.ToSetup();
-		Play.SetSeat(2, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(1, 0, 1, 0);
 		Assert.Equal("Natural Enemies", Play.Text("theGameName"));
 
 		Play.StartLocalGame();

@@ -90,10 +90,7 @@ public class TurnTests
 	public void AiSeatsMakeOneMoveATurnAndCapture()
 	{
 		Play.ToSetup();
-		Play.SetSeat(1, 2);
-		Play.SetSeat(2, 2);
-		Play.SetSeat(3, 0);
-		Play.SetSeat(4, 0);
+		Play.Seats(2, 2, 0, 0);
 		Play.StartLocalGame();
 
 		Assert.True(Play.Until(() => Play.Text("scoreTexts0") != "Score 000  Kings 0" || Play.Text("scoreTexts1") != "Score 000  Kings 0", 240));
