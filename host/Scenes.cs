@@ -171,14 +171,15 @@ public static class Scenes
 		gui.envEffectsB = Button("envEffectsB", null, null);
 		gui.musicVolSlider = Slider("musicVolSlider", gui, "SetMusicVol");
 		gui.sfxVolSlider = Slider("sfxVolSlider", gui, "SetSFXVol");
+		// The save page's controls are SaveGameButton (ShowPage3), Overwrite (OverwriteSave) and the
+		// slots' buttons (Save0-4); the scripts enable them, the lite edition never.
 		Button("SaveGameButton", gui, "ShowPage3");
-		Button("Overwrite", gui, "OverwriteSave");
+		Button("Overwrite", gui, "OverwriteSave").controlIsEnabled = false;
 		LoadSlots(gui, "Save");
 		foreach (string handler in new[] { "CancelButton", "ConfirmButton", "ToggleToolsPanel", "ControllerPress1",
-			"ControllerPress2", "ShowPage0", "ShowPage1", "ShowPage2", "ShowPage3", "ShowPage4", "IncP1Controller",
+			"ControllerPress2", "ShowPage0", "ShowPage1", "ShowPage2", "ShowPage4", "IncP1Controller",
 			"IncP2Controller", "IncP3Controller", "IncP4Controller", "SetMovement", "TogglePieceQuality",
-			"ToggleEnvEffects", "Save0", "Save1", "Save2", "Save3", "Save4", "OverwriteSave", "RewindMove",
-			"ForwardMove", "UndoMove", "GoToEnd", "GoToStart" })
+			"ToggleEnvEffects", "RewindMove", "ForwardMove", "UndoMove", "GoToEnd", "GoToStart" })
 			Button(handler, gui, handler);
 
 		GameObject scoringObject = Obj("Scoring");
@@ -282,7 +283,10 @@ public static class Scenes
 		}
 	}
 
-	/// <summary>LoadSlot0-4 with their labels; each slot's LoadSlotButton calls handler prefix + N.</summary>
+	/// <summary>
+	/// LoadSlot0-4 with their labels; each slot's LoadSlotButton calls handler prefix + N, once
+	/// SetGameSlotName has enabled it.
+	/// </summary>
 	static GameObject[] LoadSlots(MonoBehaviour handler, string prefix)
 	{
 		GameObject[] slots = new GameObject[5];
@@ -293,7 +297,9 @@ public static class Scenes
 				Text(label).transform.parent = slots[i].transform;
 			for (int p = 1; p <= 4; p++)
 				Obj("LoadPlayer" + p).transform.parent = slots[i].transform;
-			Button("LoadSlotButton", handler, prefix + i).transform.parent = slots[i].transform;
+			UIButton slotButton = Button("LoadSlotButton", handler, prefix + i);
+			slotButton.controlIsEnabled = false;
+			slotButton.transform.parent = slots[i].transform;
 		}
 		return slots;
 	}

@@ -164,6 +164,13 @@ static class Play
 		Assert.True(Until(() => Seat() != 0 && Seat() != seat));
 	}
 
+	/// <summary>Presses a slot's button once the slot names have come in and enabled it.</summary>
+	public static void PressSlot(int slot)
+	{
+		Assert.True(Until(() => Get<UIButton>("LoadSlot" + slot + "/LoadSlotButton").controlIsEnabled));
+		Do("press LoadSlot" + slot + "/LoadSlotButton");
+	}
+
 	public static void Select(string piece)
 	{
 		Do("tap " + piece);

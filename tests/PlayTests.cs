@@ -60,7 +60,7 @@ public class PlayTests
 
 		Play.FullEdition(data);
 		Play.Do("press LoadGame");
-		Play.Do("press LoadSlot0/LoadSlotButton");
+		Play.PressSlot(0);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Shown("rewindButtonPanel")));
 		Assert.True(At("Piece128", "0,7"));
 

@@ -36,7 +36,10 @@ public class SaveTests
 		Play.Seats(1, 1, 0, 0);
 		Play.StartLocalGame();
 		Play.Do("press SaveGameButton");
+		Play.Do("press LoadSlot0/LoadSlotButton");
+		Play.Do("press Overwrite");
 		Assert.False(Play.Shown("page3"));
+		Assert.Empty(Directory.GetFiles(data, "game*"));
 
 		Play.FullEdition(data);
 		Play.Seats(1, 1, 0, 0);
@@ -48,7 +51,7 @@ public class SaveTests
 		Assert.True(Play.Until(() => Slot(4, "LoadName") == "Empty Slot"));
 		Assert.Equal("0", Slot(2, "LoadLastTurn"));
 
-		Play.Do("press LoadSlot2/LoadSlotButton");
+		Play.PressSlot(2);
 		Assert.True(Play.Until(() => Slot(2, "LoadName") == "Dark Sea, Dark Skies"));
 		Assert.Equal("1", Slot(2, "LoadLastTurn"));
 		Assert.Matches("^\\d{4}-\\d\\d-\\d\\d \\d\\d:\\d\\d$", Slot(2, "LoadDateTime"));
@@ -56,7 +59,7 @@ public class SaveTests
 
 		Play.Move(Play.Seat() == 1 ? "Piece113" : "Piece130", Play.Seat() == 1 ? "Target0406" : "Target0108");
 		Assert.False(Play.Get<UIButton>("Overwrite").controlIsEnabled);
-		Play.Do("press LoadSlot2/LoadSlotButton");
+		Play.PressSlot(2);
 		Assert.True(Play.Get<UIButton>("Overwrite").controlIsEnabled);
 		Play.Wait(0.5f);
 		Assert.Equal("1", Slot(2, "LoadLastTurn"));
@@ -69,22 +72,26 @@ public class SaveTests
 	public void ALoadedGameOpensOnTheSavedPositionAndPlayGoesOn()
 	{
 		string data = Directory.CreateTempSubdirectory("game").FullName;
-		Play.ToSetup(data);
-		Assert.False(Play.Get<UIButton>("LoadGame").controlIsEnabled);
-
 		Play.FullEdition(data);
 		PurpleCaptures();
 		string turn = Play.Text("turnText");
 		Play.Do("press SaveGameButton");
-		Play.Do("press LoadSlot0/LoadSlotButton");
+		Play.PressSlot(0);
 		Assert.True(Play.Until(() => Slot(0, "LoadLastTurn") != "0" && Slot(0, "LoadLastTurn") != ""));
+
+		// The lite edition cannot load it.
+		Play.ToSetup(data);
+		Assert.False(Play.Get<UIButton>("LoadGame").controlIsEnabled);
+		Play.Do("press LoadGame");
+		Play.Do("press LoadSlot0/LoadSlotButton");
+		Assert.False(Play.Until(() => Application.loadedLevelName == "Scene0", 3));
 
 		Play.FullEdition(data);
 		Play.Do("press LoadGame");
 		Assert.True(Play.Shown("loadGamePanel"));
 		Assert.True(Play.Until(() => Slot(0, "LoadName") == "Dark Sea, Dark Skies"));
 		Assert.False(SlotButton(1).controlIsEnabled);
-		Play.Do("press LoadSlot0/LoadSlotButton");
+		Play.PressSlot(0);
 		// The staged restore ends by offering the rewind button.
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Shown("rewindButtonPanel")));
 		Assert.Equal(2, Play.Seat());
@@ -111,12 +118,12 @@ public class SaveTests
 		Play.StartLocalGame();
 		Assert.True(Play.Until(() => Play.Shown("bigScoreboard"), 300));
 		Play.Do("press SaveGameButton");
-		Play.Do("press LoadSlot3/LoadSlotButton");
+		Play.PressSlot(3);
 		Assert.True(Play.Until(() => Slot(3, "LoadGameIsOver") == "X"));
 
 		Play.FullEdition(data);
 		Play.Do("press LoadGame");
-		Play.Do("press LoadSlot3/LoadSlotButton");
+		Play.PressSlot(3);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Shown("forwardButtonPanel")));
 		// The board opens at the start; forward steps through the game.
 		Play.Do("press ForwardMove");
