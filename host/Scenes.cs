@@ -70,7 +70,9 @@ public static class Scenes
 		gui.playersOnlineText = Text("playersOnlineText");
 		gui.rulesPanel = Panel("rulesPanel");
 		gui.rulesSelect = Toggle("RulesType", gui, "EditRules", 2);
+		// The edition's controls start disabled; the scripts enable them on their first frame.
 		gui.loadGameButton = Button("LoadGame", gui, "LoadGame");
+		gui.loadGameButton.controlIsEnabled = false;
 		gui.loadGamePanel = Panel("loadGamePanel");
 		GameObject[] slots = LoadSlots(gui, "Load");
 		gui.load0 = slots[0];
@@ -112,11 +114,8 @@ public static class Scenes
 		Obj("LowerLeftButtons");
 		Obj("ConfigTable");
 		Button("StartLocalGame", gui, "StartLocalGame");
-		Button("UpgradeApp", gui, "UpgradeApp");
-		Button("JoinOnlineTBGame", gui, "JoinOnlineTBGame");
-		Button("Leaderboard", gui, "Leaderboard");
-		Button("Achievements", gui, "Achievements");
-		Button("Authenticate", gui, "Authenticate");
+		foreach (string online in new[] { "UpgradeApp", "JoinOnlineTBGame", "Leaderboard", "Achievements", "Authenticate" })
+			Button(online, gui, online).controlIsEnabled = false;
 		RadioGroup("cbTurns", gui, "ToggleGameLength");
 		RadioGroup("cbTurnLen", gui, "ToggleTurnLength");
 		for (int i = 1; i <= 10; i++)
@@ -173,7 +172,7 @@ public static class Scenes
 		gui.sfxVolSlider = Slider("sfxVolSlider", gui, "SetSFXVol");
 		// The save page's controls are SaveGameButton (ShowPage3), Overwrite (OverwriteSave) and the
 		// slots' buttons (Save0-4); the scripts enable them, the lite edition never.
-		Button("SaveGameButton", gui, "ShowPage3");
+		Button("SaveGameButton", gui, "ShowPage3").controlIsEnabled = false;
 		Button("Overwrite", gui, "OverwriteSave").controlIsEnabled = false;
 		LoadSlots(gui, "Save");
 		foreach (string handler in new[] { "CancelButton", "ConfirmButton", "ToggleToolsPanel", "ControllerPress1",
