@@ -24,6 +24,8 @@ public class EventHandler : MonoBehaviour {
 
 	void Update() {
 		// any events to process, then search our objects for the one to send the message to
+		// The lists are shared with the controller's timer thread, so both sides take this lock.
+		lock (eventListObject)
 		while (eventListObject.Count > 0) {
 			// An event whose object is "Log" is only written to the log and is never sent to any
 			// object.
@@ -51,9 +53,11 @@ public class EventHandler : MonoBehaviour {
 	/// arrived.
 	/// </summary>
 	public void OnCCEvent(string theObject, string theMethod, string theMessage) {
-		eventListMessage.Add(theMessage);
-		eventListMethod.Add(theMethod);
-		eventListObject.Add(theObject);
+		lock (eventListObject) {
+			eventListMessage.Add(theMessage);
+			eventListMethod.Add(theMethod);
+			eventListObject.Add(theObject);
+		}
 
 	}
 

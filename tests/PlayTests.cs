@@ -87,14 +87,19 @@ public class PlayTests
 		Play.Seats(2, 2, 0, 0);
 		Play.StartLocalGame();
 
-		Assert.True(Play.Until(() => Shown("bigScoreboard"), 300));
+		Assert.True(Play.Until(() => Shown("bigScoreboard"), 120));
 		Assert.Equal("Turn 20/20", Play.Text("turnText"));
 		Assert.Contains("PlayEndGame", Play.Log);
 		Assert.True(Play.Get<AudioSource>("endGameAudio").isPlaying);
 		Assert.True(Play.Find("p1EndGameEffect(Clone)") != null || Play.Find("p2EndGameEffect(Clone)") != null);
 		Assert.True(Shown("page0"));
-		Assert.Matches("Player \\d  Score \\d{3}  Kings 0  Alive  Rank 1  Points \\d\\d", Play.Text("bigScoreboardRows0"));
-		Assert.Contains("Rank", Play.Text("bigScoreboardRows1"));
+		// Rows go by rating: the higher score first with rank 1; a tie gives both rank 2.
+		Match first = Regex.Match(Play.Text("bigScoreboardRows0"), "Player \\d  Score (\\d{3})  Kings 0  Alive  Rank (\\d)  Points \\d\\d");
+		Match second = Regex.Match(Play.Text("bigScoreboardRows1"), "Score (\\d{3})  Kings 0  Alive  Rank 2");
+		Assert.True(first.Success && second.Success);
+		int lead = int.Parse(first.Groups[1].Value) - int.Parse(second.Groups[1].Value);
+		Assert.True(lead >= 0);
+		Assert.Equal(lead == 0 ? "2" : "1", first.Groups[2].Value);
 	}
 
 	[Fact]
