@@ -125,8 +125,9 @@ public static class Scenes
 		Button("Story2Button", gui, "ShowStory2");
 		for (int i = 1; i <= 4; i++)
 		{
-			Obj("Arrow" + i);
-			Obj("HelpText" + i);
+			// The tips start hidden; EngineReady shows them when the setting is on.
+			Obj("Arrow" + i).renderer.enabled = false;
+			Obj("HelpText" + i).renderer.enabled = false;
 		}
 		foreach (string handler in new[] { "LoadGameDone", "Settings", "SettingsDone", "TogglePieceQuality",
 			"ToggleEnvEffects", "EditRules", "RulesDone", "RulesReset", "Feedback", "FeedbackDone", "About",

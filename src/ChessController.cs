@@ -1795,13 +1795,13 @@ public sealed class ChessController
 				  short tempPID = kvp.Key;
 				  ChessPiece aPiece = kvp.Value;
 				  // Every piece of the eliminated seat that is still on the board is taken off.
-				  // Only the king gets a graveyard entry, credited to the mating player.
+				  // Only the king gets a graveyard entry, credited to the mating player, if there is one.
 				  if ( (aPiece.piecePosition.x >= 0) && (aPiece.piecePlayer == playerTurn) )
 				  {
 					short theType = theEngine.typeForPiece(tempPID);
 
 					addPlayHistory(History.historyType.kPieceMove, tempPID, 0, 0, theEngine.positionForPiece(tempPID), new Coord(-1, 0), nPt, nPt, 0, 0, 0, 0, false, false);
-					if (theType == 1)
+					if ((theType == 1) && (theCMPlayer != -1))
 					  addPlayHistory(History.historyType.kAddToGraveyard, tempPID, theCMPlayer, 0, nPt, nPt, nPt, nPt, 0, 0, 0, 0, false, false);
 
 					theEngine.movePieceOfIDToPosition(tempPID, new Coord(-1, 0));
@@ -1874,6 +1874,7 @@ public sealed class ChessController
 			gameIsOver = false;
 			gameHasEnded = false;
 			movementType = 0;
+			fmHasBeenUsed = false;
 			inReview = false;
 			reviewMoves = 0;
 			
@@ -1889,6 +1890,7 @@ public sealed class ChessController
 			  gameHasEnded = false;
 			  endGame = false;
 			  movementType = 0;
+			  fmHasBeenUsed = false;
 			  inReview = false;
 			  reviewMoves = 0;
 			  
@@ -2293,10 +2295,10 @@ public sealed class ChessController
 	  int lastValue   = -2;
 	  
 	  if (gameVariation == 1) {
-		// Ranks are assigned from the bottom up. Each new score value takes its 1-based position
+		// Ranks are assigned from the top down. Each new score value takes its 1-based position
 		// as its rank, and equal scores share the better rank. VPs come from vpArray by rank
 		// {5,3,2,1}, plus kings, plus 1 if still alive, plus 1.
-		for (short index = 3; index >= 0; index--) {
+		for (short index = 0; index < 4; index++) {
 		  if (playerRatingPlayer[index] != -1) {
 			if (playerRatingScore[index] != lastValue)
 			  tieCounter = (short)(index + 1);
@@ -2368,8 +2370,7 @@ public sealed class ChessController
 					break;
 			  }
 		  
-			  // The graveyard entry's value1 is the capturing seat. Kings removed with no mating
-			  // player have -1 here, which gives a negative index.
+			  // The graveyard entry's value1 is the capturing seat.
 			  playerPieceCapture[capturedBy * 18 + capturePos * 6 + (pTyp - 1)] ++;
 		  }
 	  }
@@ -2574,8 +2575,8 @@ public sealed class ChessController
 	  // Disabled for demo mode
 	  if (!inDemoMode) {
 		// Six digits: player count, variation, then the seat for each of the four scoring slots.
-		// An unused slot shows "-1", which makes the message longer.
-		string theGameVars = numPlayers.ToString("0") + gameVariation.ToString("0") + playerMap[0].ToString("0") + playerMap[1].ToString("0") + playerMap[2].ToString("0") + playerMap[3].ToString("0");
+		// An unused slot (-1) shows as "9", so every slot is one digit.
+		string theGameVars = numPlayers.ToString("0") + gameVariation.ToString("0") + playerMap[0].ToString("0;9") + playerMap[1].ToString("0;9") + playerMap[2].ToString("0;9") + playerMap[3].ToString("0;9");
 		AssertCCEvent("Delegate","RecGameVars", (theGameVars ));
 	  }
 	}

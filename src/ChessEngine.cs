@@ -562,6 +562,8 @@ public sealed class ChessEngine
             {
                 tempKingInCheck[i]= false;
                 tempKingInCheckBy[i] = -1;
+                if (cmPlayer[i] == 9)
+                    cmPlayer[i] = -1; // no moves and not in check: no one delivered the mate
             }
         }
         checkmateUpdateComplete();

@@ -69,6 +69,7 @@ public class GUIScript : MonoBehaviour
 		toolsPanelOpen = false;
 		prefsPanelOpen = false;
 		myPickedPosition = -1;
+		moveType = 0;
 		// Unlock progress for the secret page runs from 0 to 3. See ControllerPress1 and
 		// ControllerPress2.
 		cUnlockLevel = 0;	// 1,2,3

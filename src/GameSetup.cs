@@ -1628,10 +1628,15 @@ public class GameSetup : MonoBehaviour {
 		
 	private void TellAFriend() {
 		CloseAllPanes();
+		visitLink(4);
 	}
 
 	private void RateAndReview() {
 		CloseAllPanes();
+		if (Globals.liteIsEnabled == 1)
+			visitLink(6);
+		else
+			visitLink(5);
 	}
 	
 	private void UpgradeApp() {

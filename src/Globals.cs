@@ -264,6 +264,7 @@ public class Globals : MonoBehaviour {
 					Destroy(curGraveyard);
 				}
 				theGraveyards.Clear();
+				activeGraveyard.Clear();
 				for(int x=0; x<8; x++) {
 					graveyards[x] = 0;
 				}

@@ -61,6 +61,8 @@ public class OptionsTests
 		Play.Do("slide musicVolSlider 0.2");
 		Assert.Equal(0.05f, Play.Get<AudioSource>("Soundtrack").volume, 3);
 		Play.Do("slide sfxVolSlider 0.3");
+		// The tips follow the setting, Off on a first run.
+		Assert.False(Play.Find("Arrow1").renderer.enabled);
 		Play.Do("press ToggleGettingStarted");
 		Assert.True(Play.Find("Arrow1").renderer.enabled);
 
@@ -110,6 +112,10 @@ public class OptionsTests
 		Play.Do("press GoToTwitter");
 		Assert.Contains("OpenURL http://game.example/howtoplay", Play.Log);
 		Assert.Contains("OpenURL http://www.twitter.com/SampleGame", Play.Log);
+		Play.Do("press TellAFriend");
+		Play.Do("press RateAndReview");
+		Assert.Contains("OpenURL http://game.example/links/tellafriend", Play.Log);
+		Assert.Contains("OpenURL http://game.example/links/appstoreratelite", Play.Log);
 
 		Play.Do("press Upgrade");
 		Play.Do("press GettingStarted");
@@ -121,5 +127,10 @@ public class OptionsTests
 		Assert.False(Play.Shown("gettingStartedPanel"));
 		Play.Do("press SettingsDone");
 		Assert.False(Play.Shown("settingsPanel"));
+
+		// The full edition rates the full app.
+		Play.FullEdition(null);
+		Play.Do("press RateAndReview");
+		Assert.Contains("OpenURL http://game.example/links/appstorerate\n", Play.Log.Replace("\r", ""));
 	}
 }

@@ -40,11 +40,12 @@ public class PlayTests
 		return record.histToStr();
 	}
 
-	[Fact]
-	public void CheckmateRunsTheDeathKnellScoresTheKingAndTakesTheSeatOut()
+	/// <summary>
+	/// A saved three-seat game, Purple to move, in which Blue has only its king, on (0,7), and
+	/// Purple's pieces stand where the records put them; loaded in the full edition.
+	/// </summary>
+	static void LoadBlueKingAlone(params string[] purple)
 	{
-		// A saved three-seat game, Purple to move, in which Blue has only its king, on (0,7), with
-		// Purple's rooks on (4,10) and (1,5): Purple's rook to (0,10) mates.
 		string data = Directory.CreateTempSubdirectory("game").FullName;
 		List<string> save = new List<string> { "2026-12-14 10:00", "070030", "3111100530", "0", "0 0 0 0", "0 0 0 0", "True True True False" };
 		short[][] blueStarts = { new short[] { 0, 10 }, new short[] { 3, 13 }, new short[] { 0, 9 }, new short[] { 4, 13 },
@@ -54,8 +55,7 @@ public class PlayTests
 			if (id != 128)
 				save.Add(MoveRecord(id, blueStarts[id - 121][0], blueStarts[id - 121][1], -1, 0));
 		save.Add(MoveRecord(128, 3, 11, 0, 7));
-		save.Add(MoveRecord(101, 0, 3, 4, 10));
-		save.Add(MoveRecord(102, 3, 0, 1, 5));
+		save.AddRange(purple);
 		File.WriteAllLines(Path.Combine(data, "game0.txt"), save);
 
 		Play.FullEdition(data);
@@ -63,7 +63,13 @@ public class PlayTests
 		Play.PressSlot(0);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "Scene0" && Play.Shown("rewindButtonPanel")));
 		Assert.True(At("Piece128", "0,7"));
+	}
 
+	[Fact]
+	public void CheckmateRunsTheDeathKnellScoresTheKingAndTakesTheSeatOut()
+	{
+		// Purple's rooks on (4,10) and (1,5): the rook to (0,10) mates.
+		LoadBlueKingAlone(MoveRecord(101, 0, 3, 4, 10), MoveRecord(102, 3, 0, 1, 5));
 		Play.Move("Piece101", "Target0010");
 		Assert.True(Play.Until(() => Play.Log.Contains("Piece128 - SetPlayerInCheck - 100")));
 		Assert.True(Play.Until(() => Play.Get<AudioSource>("deathKnellAudio").isPlaying));
@@ -81,6 +87,22 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void AStalematedSeatLeavesWithNoOneCreditedAndPlayGoesOn()
+	{
+		// The rook to (4,8) leaves Blue's king no move, but not in check: the column is free.
+		LoadBlueKingAlone(MoveRecord(101, 0, 3, 4, 10), MoveRecord(102, 3, 0, 1, 5), MoveRecord(105, 3, 1, 3, 9));
+		Play.Move("Piece101", "Target0408");
+		Assert.True(Play.Until(() => Play.Seat() == 3));
+		Assert.Contains("DoDeathKnell - 0007128-1", Play.Log);
+		Assert.Equal("Score 000  Kings 0  Out", Play.Text("scoreTexts1"));
+		Assert.Equal("Score 000  Kings 0", Play.Text("scoreTexts0"));
+		Assert.Null(Play.Find("Graveyard010"));
+		// Green moves, and the turn comes back to Purple.
+		Play.Move("Piece153", "Target0907");
+		Assert.Equal(1, Play.Seat());
+	}
+
+	[Fact]
 	public void TheTurnLimitEndsTheGameWithVictoryAndTheBigScoreboard()
 	{
 		Play.ToSetup();
@@ -93,13 +115,13 @@ public class PlayTests
 		Assert.True(Play.Get<AudioSource>("endGameAudio").isPlaying);
 		Assert.True(Play.Find("p1EndGameEffect(Clone)") != null || Play.Find("p2EndGameEffect(Clone)") != null);
 		Assert.True(Shown("page0"));
-		// Rows go by rating: the higher score first with rank 1; a tie gives both rank 2.
-		Match first = Regex.Match(Play.Text("bigScoreboardRows0"), "Player \\d  Score (\\d{3})  Kings 0  Alive  Rank (\\d)  Points \\d\\d");
-		Match second = Regex.Match(Play.Text("bigScoreboardRows1"), "Score (\\d{3})  Kings 0  Alive  Rank 2");
+		// Rows go by rating: the higher score first with rank 1; a tie shares the better rank.
+		Match first = Regex.Match(Play.Text("bigScoreboardRows0"), "Player \\d  Score (\\d{3})  Kings 0  Alive  Rank 1  Points \\d\\d");
+		Match second = Regex.Match(Play.Text("bigScoreboardRows1"), "Score (\\d{3})  Kings 0  Alive  Rank (\\d)");
 		Assert.True(first.Success && second.Success);
 		int lead = int.Parse(first.Groups[1].Value) - int.Parse(second.Groups[1].Value);
 		Assert.True(lead >= 0);
-		Assert.Equal(lead == 0 ? "2" : "1", first.Groups[2].Value);
+		Assert.Equal(lead == 0 ? "1" : "2", second.Groups[2].Value);
 	}
 
 	[Fact]
@@ -175,6 +197,17 @@ public class PlayTests
 		Play.Move(rook, "Target0707");
 		Assert.Equal("7,7", Play.Square(short.Parse(rook.Substring(5))));
 		Assert.Equal(checks, Regex.Matches(Play.Log, "Checkmate update complete").Count);
+
+		// The next game is checked again, and its first press turns free movement on.
+		Play.Do("press EndGame");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "GameSetup" && Play.Find("Piece101") != null));
+		Play.StartLocalGame();
+		Assert.True(Play.Until(() => Play.Seat() != 0));
+		first = Play.Seat();
+		Play.Move(pawnMoves[first][0], pawnMoves[first][1]);
+		Assert.True(Regex.Matches(Play.Log, "Checkmate update complete").Count > checks);
+		Play.Do("press SetMovement");
+		Assert.Equal("Free", Play.Get<UIButton>("moveButton").Text);
 	}
 
 	[Fact]

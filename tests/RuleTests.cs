@@ -46,21 +46,41 @@ public class RuleTests
 		Assert.True(defs.getPieceDef(6).canPromote);
 	}
 
-	[Fact]
-	public void OnlyTheSeatToMoveGetsTargetsForItsStartingPieces()
+	/// <summary>A game of four human seats, untimed, seat 0 first, waiting for its first move.</summary>
+	static ChessController FourHumanSeats()
 	{
 		Play.Boot();
 		ChessController controller = ChessController.Instance;
-		// Four human seats, untimed, seat 0 first.
 		controller.changeGameVars("4111110300");
 		controller.viewStartGame();
 		Assert.True(Play.Until(() => (short)Play.Field(controller, "gameState") == 13));
+		return controller;
+	}
 
+	[Fact]
+	public void OnlyTheSeatToMoveGetsTargetsForItsStartingPieces()
+	{
+		FourHumanSeats();
 		Assert.Equal(new List<string> { "4,5", "4,6", "5,4", "5,5", "6,4", "6,6" }, Squares(113));
 		// The knight leaps, but not into a castle nor onto its own king.
 		Assert.Equal(new List<string> { "1,6", "2,5" }, Squares(103));
 		Assert.Equal(0, engine.numTargetsForPiece(121));
 		Assert.Equal(0, engine.numTargetsForPiece(161));
+	}
+
+	[Fact]
+	public void EqualScoresShareTheBetterRankInAFreeForAll()
+	{
+		ChessController controller = FourHumanSeats();
+		List<short> scores = (List<short>)Play.Field(controller, "playerScore");
+		scores[0] = 25;
+		scores[1] = 40;
+		scores[2] = 25;
+		scores[3] = 10;
+
+		controller.updatePlayerRatings();
+		Assert.Equal(new short[] { 1, 2, 2, 4 }, (short[])Play.Field(controller, "playerRatingRank"));
+		Assert.Equal(new short[] { 7, 5, 5, 3 }, (short[])Play.Field(controller, "playerRatingVPs"));
 	}
 
 	[Fact]

@@ -31,6 +31,12 @@ public class SetupTests
 
 		Play.SetSeat(1, 1);
 		Play.Do("press stitch5");
+		// Frames in real time, as the start runs them, while the preview is reset.
+		for (int frame = 0; frame < 60; frame++)
+		{
+			Host.Frame();
+			System.Threading.Thread.Sleep(33);
+		}
 		Assert.Equal("Enemies United", Play.Text("theGameName"));
 		Assert.True(Play.Find("flag1").renderer.enabled);
 		Assert.Equal("GreenPurpleMat", Play.Find("flag1").renderer.material.name);
@@ -46,9 +52,21 @@ public class SetupTests
 	public void ThePreviewLetsTheAiPlayEverySeatMoveAfterMove()
 	{
 		Play.ToSetup();
-		Assert.True(Play.Until(() => Regex.Matches(Play.Log, "AI Has Move").Count >= 9, 120));
+		// A table change while a captured piece still rises to its graveyard: the next preview
+		// plays on and a game still starts.
+		Assert.True(Play.Until(() => Play.Log.Contains("AddGraveyardPiece"), 240));
+		Play.Do("press stitch5");
+		// Frames in real time, as the start runs them, while the preview is reset.
+		for (int frame = 0; frame < 60; frame++)
+		{
+			Host.Frame();
+			System.Threading.Thread.Sleep(33);
+		}
+		int moves = Regex.Matches(Play.Log, "AI Has Move").Count;
+		Assert.True(Play.Until(() => Regex.Matches(Play.Log, "AI Has Move").Count >= System.Math.Max(9, moves + 3), 120));
 		for (int seat = 0; seat < 4; seat++)
 			Assert.Contains("Current Player Turn = " + seat, Play.Log);
+		Play.StartLocalGame();
 		Assert.DoesNotContain("Exception", Play.Log);
 	}
 
@@ -61,6 +79,10 @@ public class SetupTests
 
 		Play.StartLocalGame();
 		Assert.Equal("Turn 1/20", Play.Text("turnText"));
+		// The lite edition's world, set from the game variables of a two-seat game.
+		Assert.Equal(-18f, Play.Find("skySphere").transform.position.y);
+		Assert.Null(Play.Find("energyBeam"));
+		Assert.DoesNotContain("Exception in", Play.Log);
 		Assert.NotNull(Play.Find("Piece101"));
 		Assert.NotNull(Play.Find("Piece156"));
 		Assert.Null(Play.Find("Piece121"));
