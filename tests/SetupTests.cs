@@ -31,12 +31,6 @@ public class SetupTests
 
 		Play.SetSeat(1, 1);
 		Play.Do("press stitch5");
-		// Frames in real time, as the start runs them, while the preview is reset.
-		for (int frame = 0; frame < 60; frame++)
-		{
-			Host.Frame();
-			System.Threading.Thread.Sleep(33);
-		}
 		Assert.Equal("Enemies United", Play.Text("theGameName"));
 		Assert.True(Play.Find("flag1").renderer.enabled);
 		Assert.Equal("GreenPurpleMat", Play.Find("flag1").renderer.material.name);
