@@ -879,7 +879,9 @@ public sealed class ChessController
 		Debug.Log("Add to touch stack " + theTouch.ToString() + " " + theX.ToString() + " " + theY.ToString() + " " + thePlayer.ToString() );
 		
 		TouchEvent aTouch = new TouchEvent(theTouch, theX, theY, thePlayer);
-		touchStack.Add(aTouch);	
+		// The timer thread takes touches off this list: both sides take its lock.
+		lock (touchStack)
+			touchStack.Add(aTouch);	
 	}
 	
 	public void applyTouch(short touchType, Coord touchPoint, short fromPlayer) {
@@ -1311,7 +1313,11 @@ public sealed class ChessController
 		// applied. Touches rejected because animations or housekeeping are running are dropped,
 		// not kept for later.
 		while (touchStack.Count > 0 && !tappy) {
-			TouchEvent aTouch = touchStack[0];
+			TouchEvent aTouch;
+			lock (touchStack) {
+				aTouch = touchStack[0];
+				touchStack.RemoveAt(0);
+			}
 			
 			if ((isOnlinePlayer == 0) || 
 				((aTouch.player - 1)  == scoringMap[playerTurn]) || 
@@ -1322,8 +1328,6 @@ public sealed class ChessController
 					tappy = true;
 				}
 			}
-
-			touchStack.RemoveAt(0);
 		}
 		
 		// From a saved file request

@@ -1916,7 +1916,7 @@ public sealed class ChessEngine
 								
                                 storeNeutralPos = new Coord(thePieces[thePiece.Key].piecePosition.x,thePieces[thePiece.Key].piecePosition.y);
 								
-                                aiNullPID = idForPieceAtPosition(aiTarget.tPos);
+                                aiNullPID = aiTarget.tPieceID;
 								
                                 if (aiNullPID != 0)
                                     thePieces[aiNullPID].piecePosition = new Coord(-1,-1);

@@ -113,7 +113,7 @@ public class IntroController : MonoBehaviour {
 			
 			if(curTime>1.0f)
 			{
-				brilenor.renderer.material.color=new Color(0.5f,0.5f,0.5f,Mathf.Clamp((1.5f-curTime),0.0f,1.0f));
+				brilenor.renderer.material.color=new Color(0.5f,0.5f,0.5f,Mathf.Clamp((1.5f-curTime)*2.0f,0.0f,1.0f));
 			}
 		
 			if(curTime<1.5)
@@ -128,7 +128,7 @@ public class IntroController : MonoBehaviour {
 			
 			if(curTime>3.0f)
 			{
-				braindead.renderer.material.color=new Color(0.5f,0.5f,0.5f,Mathf.Clamp((3.5f-curTime),0.0f,1.0f));
+				braindead.renderer.material.color=new Color(0.5f,0.5f,0.5f,Mathf.Clamp((3.5f-curTime)*2.0f,0.0f,1.0f));
 			}
 			
 			if(curTime>3.5f)

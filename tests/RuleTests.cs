@@ -95,6 +95,31 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void OfTwoEqualCapturesANormalAiTakesTheOneThatChecks()
+	{
+		// Both rooks can take a pawn; only the second rook's capture checks Blue's king.
+		Board(P(1, 0, 5, 1, 108), P(3, 0, 3, 4, 101), P(3, 0, 10, 3, 102),
+			P(6, 1, 3, 9, 130), P(6, 1, 10, 8, 131), P(1, 1, 10, 11, 128));
+		ChessController controller = ChessController.Instance;
+		List<string> moves = new List<string>();
+		ChessEngine.ChessEngineAIEventHandler record = (id, to, w1, w2, attr) => moves.Add(id + " " + to.x + "," + to.y);
+		engine.CEAIHasMove -= controller.engineAIHasMove;
+		engine.CEAIHasMove += record;
+		try
+		{
+			// An unchecked tie is taken one time in five: five picks rule out chance.
+			for (int i = 0; i < 5; i++)
+				engine.startAIEngine(2, true, true, false, false);
+		}
+		finally
+		{
+			engine.CEAIHasMove -= record;
+			engine.CEAIHasMove += controller.engineAIHasMove;
+		}
+		Assert.Equal(Enumerable.Repeat("102 10,8", 5), moves);
+	}
+
+	[Fact]
 	public void ASecretPassageLeadsAcrossTheCornerAndCapturesThere()
 	{
 		// The bishop's diagonal to (1,3) runs through the castle, which it may not enter.
