@@ -1333,58 +1333,58 @@ public sealed class ChessEngine
 
     public Coord inCoordTransform(Coord inCoord)
     {
-        Int16 num1 = inCoord.x;
-        Int16 num2 = inCoord.y;
-        if ((num1 <= 2 && num2 <= 2) ||
-            (num1 <= 2 && num2 >= 11) ||
-            (num1 >= 11 && num2 >= 11) ||
-            (num1 >= 11 && num2 <= 2))
+        Int16 x = inCoord.x;
+        Int16 y = inCoord.y;
+        if ((x <= 2 && y <= 2) ||
+            (x <= 2 && y >= 11) ||
+            (x >= 11 && y >= 11) ||
+            (x >= 11 && y <= 2))
         {
-            if ((num1 == 1 && num2 == 2) ||
-                (num1 == 2 && num2 == 1))
+            if ((x == 1 && y == 2) ||
+                (x == 2 && y == 1))
             {
                 return new Coord(1,1);
             }
-            else if ((num1 == 0 && num2 == 2) ||
-                     (num1 == 0 && num2 == 1) ||
-                     (num1 == 1 && num2 == 0) ||
-                     (num1 == 2 && num2 == 0))
+            else if ((x == 0 && y == 2) ||
+                     (x == 0 && y == 1) ||
+                     (x == 1 && y == 0) ||
+                     (x == 2 && y == 0))
             {
                 return new Coord(0,0);
             }
-            else if ((num1 == 1 && num2 == 11) ||
-                     (num1 == 2 && num2 == 12))
+            else if ((x == 1 && y == 11) ||
+                     (x == 2 && y == 12))
             {
                 return new Coord(1,12);
             }
-            else if ((num1 == 0 && num2 == 11) ||
-                     (num1 == 0 && num2 == 12) ||
-                     (num1 == 1 && num2 == 13) ||
-                     (num1 == 2 && num2 == 13))
+            else if ((x == 0 && y == 11) ||
+                     (x == 0 && y == 12) ||
+                     (x == 1 && y == 13) ||
+                     (x == 2 && y == 13))
             {
                 return new Coord(0,13);
             }
-            else if ((num1 == 11 && num2 == 12) ||
-                     (num1 == 12 && num2 == 11))
+            else if ((x == 11 && y == 12) ||
+                     (x == 12 && y == 11))
             {
                 return new Coord(12,12);
             }
-            else if ((num1 == 11 && num2 == 13) ||
-                     (num1 == 12 && num2 == 13) ||
-                     (num1 == 13 && num2 == 12) ||
-                     (num1 == 13 && num2 == 11))
+            else if ((x == 11 && y == 13) ||
+                     (x == 12 && y == 13) ||
+                     (x == 13 && y == 12) ||
+                     (x == 13 && y == 11))
             {
                 return new Coord(13,13);
             }
-            else if ((num1 == 11 && num2 == 1) ||
-                     (num1 == 12 && num2 == 2))
+            else if ((x == 11 && y == 1) ||
+                     (x == 12 && y == 2))
             {
                 return new Coord(12,1);
             }
-            else if ((num1 == 11 && num2 == 0) ||
-                     (num1 == 12 && num2 == 0) ||
-                     (num1 == 13 && num2 == 1) ||
-                     (num1 == 13 && num2 == 2))
+            else if ((x == 11 && y == 0) ||
+                     (x == 12 && y == 0) ||
+                     (x == 13 && y == 1) ||
+                     (x == 13 && y == 2))
             {
                 return new Coord(13,0);
             }
@@ -1401,17 +1401,17 @@ public sealed class ChessEngine
 	
     public List<Coord> outCoordArray(Coord inCoord)
     {
-        Int16 num1 = inCoord.x;
-        Int16 num2 = inCoord.y;
+        Int16 x = inCoord.x;
+        Int16 y = inCoord.y;
         List<Coord> aList;
 			
-        if ((num1 <= 1 && num2 <= 1) ||
-            (num1 <= 1 && num2 >= 12) ||
-            (num1 >= 12 && num2 >= 12) ||
-            (num1 >= 12 && num2 <= 1) ||
-            (num1 >= 6 && num1 <= 7 && num2 >= 6 && num2 <= 7))
+        if ((x <= 1 && y <= 1) ||
+            (x <= 1 && y >= 12) ||
+            (x >= 12 && y >= 12) ||
+            (x >= 12 && y <= 1) ||
+            (x >= 6 && x <= 7 && y >= 6 && y <= 7))
         {
-            if (num1 >= 6 && num1 <= 7 && num2 >= 6 && num2 <= 7)
+            if (x >= 6 && x <= 7 && y >= 6 && y <= 7)
             {
                 aList = new List<Coord>();
 					
@@ -1422,7 +1422,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 1 && num2 == 1)
+            else if (x == 1 && y == 1)
             {
                 aList = new List<Coord>();
 					
@@ -1432,7 +1432,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 0 && num2 == 0)
+            else if (x == 0 && y == 0)
             {
                 aList = new List<Coord>();
 					
@@ -1444,7 +1444,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 1 && num2 == 12)
+            else if (x == 1 && y == 12)
             {
                 aList = new List<Coord>();
 					
@@ -1454,7 +1454,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 0 && num2 == 13)
+            else if (x == 0 && y == 13)
             {
                 aList = new List<Coord>();
 					
@@ -1466,7 +1466,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 12 && num2 == 12)
+            else if (x == 12 && y == 12)
             {
                 aList = new List<Coord>();
 					
@@ -1476,7 +1476,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 13 && num2 == 13)
+            else if (x == 13 && y == 13)
             {
                 aList = new List<Coord>();
 					
@@ -1488,7 +1488,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 12 && num2 == 1)
+            else if (x == 12 && y == 1)
             {
                 aList = new List<Coord>();
 					
@@ -1498,7 +1498,7 @@ public sealed class ChessEngine
 					
                 return aList;
             }
-            else if (num1 == 13 && num2 == 0)
+            else if (x == 13 && y == 0)
             {
                 aList = new List<Coord>();
 					
@@ -1514,7 +1514,7 @@ public sealed class ChessEngine
             {
                 aList = new List<Coord>();
 					
-                aList.Add(new Coord(num1,num2));
+                aList.Add(new Coord(x,y));
 					
                 return aList;
             }
@@ -1523,7 +1523,7 @@ public sealed class ChessEngine
         {
             aList = new List<Coord>();
 			
-            aList.Add(new Coord(num1,num2));
+            aList.Add(new Coord(x,y));
         }
 		
         return aList;
@@ -1531,109 +1531,109 @@ public sealed class ChessEngine
 
     public Coord secretPassageFor(Coord inCoord)
     {
-        Int16 num1 = inCoord.x;
-        Int16 num2 = inCoord.y;
+        Int16 x = inCoord.x;
+        Int16 y = inCoord.y;
 			
-        if ((num1 <= 3 && num2 <= 3) ||
-            (num1 <= 3 && num2 >= 10) ||
-            (num1 >= 10 && num2 >= 10) ||
-            (num1 >= 10 && num2 <= 3))
+        if ((x <= 3 && y <= 3) ||
+            (x <= 3 && y >= 10) ||
+            (x >= 10 && y >= 10) ||
+            (x >= 10 && y <= 3))
         {
-            if (num1 != num2 && num1 != 13-num2)
+            if (x != y && x != 13-y)
             {
-                if (num1 == 3 && num2 == 0)
+                if (x == 3 && y == 0)
                 {
                     return new Coord(0,3);
                 }
-                else if (num1 == 3 && num2 == 1)
+                else if (x == 3 && y == 1)
                 {
                     return new Coord(1,3);
                 }
-                else if (num1 == 3 && num2 == 2)
+                else if (x == 3 && y == 2)
                 {
                     return new Coord(2,3);
                 }
-                else if (num1 == 0 && num2 == 3)
+                else if (x == 0 && y == 3)
                 {
                     return new Coord(3,0);
                 }
-                else if (num1 == 1 && num2 == 3)
+                else if (x == 1 && y == 3)
                 {
                     return new Coord(3,1);
                 }
-                else if (num1 == 2 && num2 == 3)
+                else if (x == 2 && y == 3)
                 {
                     return new Coord(3,2);
                 }
-                else if (num1 == 3 && num2 == 13)
+                else if (x == 3 && y == 13)
                 {
                     return new Coord(0,10);
                 }
-                else if (num1 == 3 && num2 == 12)
+                else if (x == 3 && y == 12)
                 {
                     return new Coord(1,10);
                 }
-                else if (num1 == 3 && num2 == 11)
+                else if (x == 3 && y == 11)
                 {
                     return new Coord(2,10);
                 }
-                else if (num1 == 0 && num2 == 10)
+                else if (x == 0 && y == 10)
                 {
                     return new Coord(3,13);
                 }
-                else if (num1 == 1 && num2 == 10)
+                else if (x == 1 && y == 10)
                 {
                     return new Coord(3,12);
                 }
-                else if (num1 == 2 && num2 == 10)
+                else if (x == 2 && y == 10)
                 {
                     return new Coord(3,11);
                 }
-                else if (num1 == 10 && num2 == 13)
+                else if (x == 10 && y == 13)
                 {
                     return new Coord(13,10);
                 }
-                else if (num1 == 10 && num2 == 12)
+                else if (x == 10 && y == 12)
                 {
                     return new Coord(12,10);
                 }
-                else if (num1 == 10 && num2 == 11)
+                else if (x == 10 && y == 11)
                 {
                     return new Coord(11,10);
                 }
-                else if (num1 == 13 && num2 == 10)
+                else if (x == 13 && y == 10)
                 {
                     return new Coord(10,13);
                 }
-                else if (num1 == 12 && num2 == 10)
+                else if (x == 12 && y == 10)
                 {
                     return new Coord(10,12);
                 }
-                else if (num1 == 11 && num2 == 10)
+                else if (x == 11 && y == 10)
                 {
                     return new Coord(10,11);
                 }
-                else if (num1 == 10 && num2 == 0)
+                else if (x == 10 && y == 0)
                 {
                     return new Coord(13,3);
                 }
-                else if (num1 == 10 && num2 == 1)
+                else if (x == 10 && y == 1)
                 {
                     return new Coord(12,3);
                 }
-                else if (num1 == 10 && num2 == 2)
+                else if (x == 10 && y == 2)
                 {
                     return new Coord(11,3);
                 }
-                else if (num1 == 13 && num2 == 3)
+                else if (x == 13 && y == 3)
                 {
                     return new Coord(10,0);
                 }
-                else if (num1 == 12 && num2 == 3)
+                else if (x == 12 && y == 3)
                 {
                     return new Coord(10,1);
                 }
-                else if (num1 == 11 && num2 == 3)
+                else if (x == 11 && y == 3)
                 {
                     return new Coord(10,2);
                 }
@@ -1734,8 +1734,8 @@ public sealed class ChessEngine
         float enemyMaxHit;
         float ePieceValueScaled;
         float aiThreatValue;
-        float checkMate = -999;
-        float stalemate = -999;
+        float checkRating = -999;
+        float checkmateRating = -999;
 
         numIterations = 0;
 		
@@ -1838,7 +1838,7 @@ public sealed class ChessEngine
 
                                                         rebuildBoardArrays();
 
-                                                        float lowestaiThreatMod = 0;
+                                                        float highestAiThreatValue = 0;
                                                         foreach (var thePiece3 in thePieces)
                                                         {
                                                             if (thePieces[thePiece3.Key].piecePosition.x >= 0)
@@ -1863,9 +1863,9 @@ public sealed class ChessEngine
                                                                                 {
                                                                                     aiThreatValue = thePieces[aiThreatPID].aiPieceValue;
 																								
-                                                                                    if (aiThreatValue > lowestaiThreatMod)
+                                                                                    if (aiThreatValue > highestAiThreatValue)
                                                                                     {
-                                                                                        lowestaiThreatMod = aiThreatValue;
+                                                                                        highestAiThreatValue = aiThreatValue;
                                                                                     }
                                                                                 }
                                                                             }
@@ -1874,9 +1874,9 @@ public sealed class ChessEngine
                                                                 }
                                                             }
                                                         }
-                                                        if (enemyMaxHit - ePieceValueScaled + lowestaiThreatMod*0.5f < bRatingHit)
+                                                        if (enemyMaxHit - ePieceValueScaled + highestAiThreatValue*0.5f < bRatingHit)
                                                         {
-                                                            bRatingHit = enemyMaxHit - ePieceValueScaled + lowestaiThreatMod*0.5f;
+                                                            bRatingHit = enemyMaxHit - ePieceValueScaled + highestAiThreatValue*0.5f;
                                                         }
                                                     }
                                                     else
@@ -1963,7 +1963,7 @@ public sealed class ChessEngine
 
                                 Int16 aiRandomPick = (Int16)aiVaryTest.Next(100);
 								
-                                if (bRatingHit > bestRating || (bRatingHit == bestRating && (aiRandomPick > 80 && checkMate == -999 && stalemate == -999 || aiIsCheck && stalemate == -999 || aiIsCheckM8)))
+                                if (bRatingHit > bestRating || (bRatingHit == bestRating && (aiRandomPick > 80 && checkRating == -999 && checkmateRating == -999 || aiIsCheck && checkmateRating == -999 || aiIsCheckM8)))
                                 {
                                     if (typeForPiece(aiTarget.tPieceID) != 1)
                                     {
@@ -1978,9 +1978,9 @@ public sealed class ChessEngine
                                             bestRating = bRatingHit;
 
                                             if (aiIsCheck)
-                                                checkMate = bRatingHit;
+                                                checkRating = bRatingHit;
                                             if (aiIsCheckM8)
-                                                stalemate = bRatingHit;
+                                                checkmateRating = bRatingHit;
                                         }
                                     }
                                 }
