@@ -327,14 +327,14 @@ public sealed class ChessController
 		  // Seats are numbered starting from startingPos and wrapping past 3. Each seated player
 		  // gets the next scoring slot, so slots are packed in turn order. For example, start 2
 		  // with seats 2, 3 and 0 seated gives slots 0, 1 and 2.
-		  if (playerController[(int)seatingOrderPos] >= 0)
+		  if (playerController[seatingOrderPos] >= 0)
 		  {
 			scoringPos++;
-			scoringMap[(int)seatingOrderPos] = scoringPos;
-			playerMap[(int)scoringPos] = seatingOrderPos;
+			scoringMap[seatingOrderPos] = scoringPos;
+			playerMap[scoringPos] = seatingOrderPos;
 			
-			playerSeated[(int)seatingOrderPos] = true;
-			stillAlive[(int)seatingOrderPos] = true;
+			playerSeated[seatingOrderPos] = true;
+			stillAlive[seatingOrderPos] = true;
 		  }
 		  
 		  seatingOrderPos++;
@@ -351,38 +351,38 @@ public sealed class ChessController
 			case 2:
 			  // reset the scoring position map to group the allies together
 			  seatingOrderPos = startingPos;        
-			  scoringMap[(int)seatingOrderPos] = 0;
+			  scoringMap[seatingOrderPos] = 0;
 			  seatingOrderPos++;
 			  if (seatingOrderPos > 3)
 			  	seatingOrderPos = 0;
-			  scoringMap[(int)seatingOrderPos] = 1;
+			  scoringMap[seatingOrderPos] = 1;
 			  seatingOrderPos++;
 			  if (seatingOrderPos > 3)
 			  	seatingOrderPos = 0;
-			  scoringMap[(int)seatingOrderPos] = 0;		
+			  scoringMap[seatingOrderPos] = 0;		
 			  seatingOrderPos++;
 			  if (seatingOrderPos > 3)
 			  	seatingOrderPos = 0;
-			  scoringMap[(int)seatingOrderPos] = 1;
+			  scoringMap[seatingOrderPos] = 1;
 
 			  break;
 			case 3:
 			case 4: 	// 2 vs 2
 			  // reset the scoring position map to group the allies together
 			  seatingOrderPos = startingPos;        
-			  scoringMap[(int)seatingOrderPos] = 0;
+			  scoringMap[seatingOrderPos] = 0;
 			  seatingOrderPos++;
 			  if (seatingOrderPos > 3)
 			  	seatingOrderPos = 0;
-			  scoringMap[(int)seatingOrderPos] = 1;
+			  scoringMap[seatingOrderPos] = 1;
 			  seatingOrderPos++;
 			  if (seatingOrderPos > 3)
 			  	seatingOrderPos = 0;
-			  scoringMap[(int)seatingOrderPos] = 1;
+			  scoringMap[seatingOrderPos] = 1;
 			  seatingOrderPos++;
 			  if (seatingOrderPos > 3)
 			  	seatingOrderPos = 0;
-			  scoringMap[(int)seatingOrderPos] = 0;
+			  scoringMap[seatingOrderPos] = 0;
 			  
 			  break;
 			default: break;
@@ -837,7 +837,7 @@ public sealed class ChessController
 		short tPlayer = short.Parse(thePieceName.Substring(0,1));
 		string theTag = thePieceName.Substring(1);
 		short pID     = short.Parse(theTag.Substring(5));
-		addToTouchStack((short)1, pID, (short)0, tPlayer);
+		addToTouchStack(1, pID, 0, tPlayer);
 	}
 	
 	public void recTargetTouchFromUI(string theTargetName) {
@@ -845,7 +845,7 @@ public sealed class ChessController
 		string theTag = theTargetName.Substring(1);
 		short tPosX   = short.Parse(theTag.Substring(6,2));
 		short tPosY   = short.Parse(theTag.Substring(8));
-		addToTouchStack((short)0, tPosX, tPosY, tPlayer);
+		addToTouchStack(0, tPosX, tPosY, tPlayer);
 
 	}
 	
@@ -853,18 +853,17 @@ public sealed class ChessController
 		short tPlayer   = short.Parse(thePieceName.Substring(0,1));
 		string theTag   = thePieceName.Substring(1);
 		short pType     = short.Parse(theTag.Substring(7,1));
-		short tZero     = 0;
-		addToTouchStack((short)2, pType, tZero, tPlayer);
+		addToTouchStack(2, pType, 0, tPlayer);
 	}
 	
 	public void recCancelMoveFromUI(int thePlayer) {
 		Debug.Log ("UI received Cancel Move from player " + thePlayer);
-		addToTouchStack((short)11, -1, -1, (short)thePlayer);
+		addToTouchStack(11, -1, -1, (short)thePlayer);
 	}
 	
 	public void recConfirmMoveFromUI(int thePlayer) {
 		Debug.Log ("UI received Confirm Move from player " + thePlayer);
-		addToTouchStack((short)12, -1, -1, (short)thePlayer);
+		addToTouchStack(12, -1, -1, (short)thePlayer);
 	}
 
 	public void setEndGame() {
@@ -918,7 +917,7 @@ public sealed class ChessController
 							  lastMovePiece = itemSelected;
 							  lastMoveEffect = theTarget.tAttr;
 							  
-							  viewMovePiece(itemSelected, pTo, theTarget.oPos, nPt, theTarget.tAttr, (short)1, (short)1, false);	
+							  viewMovePiece(itemSelected, pTo, theTarget.oPos, nPt, theTarget.tAttr, 1, 1, false);	
 							  
 							  lastSequence.Add(new TouchEvent(touchType, touchPoint.x, touchPoint.y, fromPlayer));
 							  gameState = 14;
@@ -966,8 +965,8 @@ public sealed class ChessController
 									  lastMoveEffect = theTarget.tAttr;
 									  lastCapturePiece = ptIn;
 									  
-									  viewMovePiece(itemSelected, pTo, theTarget.oPos, nPt, theTarget.tAttr, (short)1, (short)1, false);
-									  viewMovePiece(ptIn, new Coord((short)-1, 0), nPt, nPt, (short)0, (short)1, (short)1, false);
+									  viewMovePiece(itemSelected, pTo, theTarget.oPos, nPt, theTarget.tAttr, 1, 1, false);
+									  viewMovePiece(ptIn, new Coord(-1, 0), nPt, nPt, 0, 1, 1, false);
 									  
 									  lastSequence.Add(new TouchEvent(touchType, touchPoint.x, touchPoint.y, fromPlayer));
 									  
@@ -1024,7 +1023,7 @@ public sealed class ChessController
 	
 	public void changeControllerForPlayer(short thePlayer, short theType)
 	{
-	  playerControllerTemp[(int)thePlayer] = theType;
+	  playerControllerTemp[thePlayer] = theType;
 	}
 	
 
@@ -1173,9 +1172,9 @@ public sealed class ChessController
 			  
 			  // Restricts the animation to only "reverse" on piece
 			  if (aHist.value1 == 2)
-				viewMovePiece(aHist.pieceID, aHist.fromPos, aHist.waypoint1, aHist.waypoint2, (short)3, (short)0, (short)2, true);
+				viewMovePiece(aHist.pieceID, aHist.fromPos, aHist.waypoint1, aHist.waypoint2, 3, 0, 2, true);
 			  else
-				viewMovePiece(aHist.pieceID, aHist.fromPos, aHist.waypoint1, aHist.waypoint2, (short)aHist.value1, (short)0, (short)2, true);
+				viewMovePiece(aHist.pieceID, aHist.fromPos, aHist.waypoint1, aHist.waypoint2, aHist.value1, 0, 2, true);
 			  
 			  if (gameIsOver)
 				theEngine.movePieceOfIDToPosition(aHist.pieceID, aHist.fromPos);
@@ -1207,7 +1206,7 @@ public sealed class ChessController
 		  switch (aHist.histType) {
 			case History.historyType.kPieceMove:
 			  // direction is 1, apply action's end positions
-			  viewMovePiece(aHist.pieceID, aHist.toPos, aHist.waypoint1, aHist.waypoint2, (short)aHist.value1, (short)0, (short)2, true);
+			  viewMovePiece(aHist.pieceID, aHist.toPos, aHist.waypoint1, aHist.waypoint2, aHist.value1, 0, 2, true);
 			  
 			  if (gameIsOver || loadGameFromDisk)
 				theEngine.movePieceOfIDToPosition(aHist.pieceID, aHist.toPos);
@@ -1257,7 +1256,7 @@ public sealed class ChessController
 		foreach (History aHist in playHistory) {
 			if ( (aHist.histType != History.historyType.kChangePiece) &&
 				 (aHist.histType != History.historyType.kKingInCheck) ) {
-			  contFlag = applyViewAction(aHist, (short)1);
+			  contFlag = applyViewAction(aHist, 1);
 			}
 		}
 	  }
@@ -1267,7 +1266,7 @@ public sealed class ChessController
 		foreach (History aHist in playHistory) {
 		  if ( (aHist.histType == History.historyType.kChangePiece) ||
 			   (aHist.histType == History.historyType.kKingInCheck) ) {
-			contFlag = applyViewAction(aHist, (short)1);
+			contFlag = applyViewAction(aHist, 1);
 		  }
 		}
 	  }
@@ -1308,11 +1307,11 @@ public sealed class ChessController
 	  // animations are still pending.
 	  if (!viewIsAnimating() | gameRestoring) {
 		// process the next item off the stack if there is one
-		bool tappy = false;
+		bool touchApplied = false;
 		// Every entry examined is removed, but only the first one that passes the checks is
 		// applied. Touches rejected because animations or housekeeping are running are dropped,
 		// not kept for later.
-		while (touchStack.Count > 0 && !tappy) {
+		while (touchStack.Count > 0 && !touchApplied) {
 			TouchEvent aTouch;
 			lock (touchStack) {
 				aTouch = touchStack[0];
@@ -1325,7 +1324,7 @@ public sealed class ChessController
 			{
 				if (!viewIsAnimating() && !doingHousekeeping && !gameHasEnded && !gameIsOver) {
 					applyTouch(aTouch.touch, new Coord(aTouch.x, aTouch.y), aTouch.player);
-					tappy = true;
+					touchApplied = true;
 				}
 			}
 		}
@@ -1589,12 +1588,12 @@ public sealed class ChessController
 			// substitution is made in review undo, so the reverse animation matches the forward
 			// one.
 			if (lastMoveEffect == 2)
-			  viewMovePiece(lastMovePiece, lastMoveFrom, lastWaypoint1, lastWaypoint2, (short)3, (short)1, (short)1, true);
+			  viewMovePiece(lastMovePiece, lastMoveFrom, lastWaypoint1, lastWaypoint2, 3, 1, 1, true);
 			else
-			viewMovePiece(lastMovePiece, lastMoveFrom, lastWaypoint1, lastWaypoint2, (short)lastMoveEffect, (short)1, (short)1, true);
+			viewMovePiece(lastMovePiece, lastMoveFrom, lastWaypoint1, lastWaypoint2, lastMoveEffect, 1, 1, true);
 			
 			if (lastCapturePiece != 0)
-			  viewMovePiece(lastCapturePiece, lastMoveTo, nPt, nPt, (short)0, (short)1, (short)1, true);
+			  viewMovePiece(lastCapturePiece, lastMoveTo, nPt, nPt, 0, 1, 1, true);
 			
 			lastMoveFrom = new Coord(-1,-1);
 			lastMoveTo = new Coord(-1,-1);
@@ -1614,7 +1613,7 @@ public sealed class ChessController
 			if (turnTimeout) {
 				// A timed-out confirmation records a synthetic confirm touch. The touch's player
 				// field is the seat number plus 1, the same 1-based form used for UI touches.
-				lastSequence.Add(new TouchEvent((short)12, 0, 0, (short)(scoringMap[playerTurn] + 1)));
+				lastSequence.Add(new TouchEvent(12, 0, 0, (short)(scoringMap[playerTurn] + 1)));
 			}
 		  
 			gameState = 19;
@@ -1752,10 +1751,10 @@ public sealed class ChessController
 			
 			if (theEngine.timeoutTarget.tType == 0) // Select a Position, Take It
 			{
-			  applyTouch((short)0, theEngine.timeoutTarget.tPos, (short)(scoringMap[playerTurn] + 1) );
+			  applyTouch(0, theEngine.timeoutTarget.tPos, (short)(scoringMap[playerTurn] + 1) );
 			}
 			else
-			  applyTouch((short)1, new Coord(theEngine.timeoutTarget.tPieceID, 0), (short)(scoringMap[playerTurn] + 1) );
+			  applyTouch(1, new Coord(theEngine.timeoutTarget.tPieceID, 0), (short)(scoringMap[playerTurn] + 1) );
 			break;
 
 		  case 97: // If targets == 0, then set to checkmate
@@ -1811,7 +1810,7 @@ public sealed class ChessController
 					theEngine.movePieceOfIDToPosition(tempPID, new Coord(-1, 0));
 					  // delayStep cycles 1, -1, 0, 1, ... and clampVal turns that into 1, 0, 0, 1.
 					  // That plays the move sound on about one piece in three as pieces leave.
-					  viewMovePiece(tempPID, new Coord(-1, 0), nPt, nPt, (short)0, clampVal(delayStep, (short)0, (short)1), (short)1, false);
+					  viewMovePiece(tempPID, new Coord(-1, 0), nPt, nPt, 0, clampVal(delayStep, 0, 1), 1, false);
 					  delayStep++;
 					  if (delayStep > 1)
 						delayStep = -1;
@@ -1961,14 +1960,14 @@ public sealed class ChessController
 		  // which would otherwise replace what that square reports.
 		  short capturePiece = theEngine.idForPieceAtPosition(aiMoveToPos);
 		  
-		  lastSequence.Add(new TouchEvent((short)1, aiMovePieceID, 0, (short)(scoringMap[playerTurn] + 1) ) );
+		  lastSequence.Add(new TouchEvent(1, aiMovePieceID, 0, (short)(scoringMap[playerTurn] + 1) ) );
 		  
 		  addPlayHistory(History.historyType.kPieceMove, aiMovePieceID, aiMoveAttr, 0, theEngine.positionForPiece(aiMovePieceID), aiMoveToPos, aiWaypoint1, aiWaypoint2, 0, 0, 0, 0, false, false);
 		  theEngine.movePieceOfIDToPosition(aiMovePieceID, aiMoveToPos);
-		  viewMovePiece(aiMovePieceID, aiMoveToPos, aiWaypoint1, aiWaypoint2, aiMoveAttr, (short)1, (short)1, false);
+		  viewMovePiece(aiMovePieceID, aiMoveToPos, aiWaypoint1, aiWaypoint2, aiMoveAttr, 1, 1, false);
 
 		  if (capturePiece != 0) {
-			lastSequence.Add(new TouchEvent((short)1, capturePiece, 0, (short)(scoringMap[playerTurn] + 1) ) );
+			lastSequence.Add(new TouchEvent(1, capturePiece, 0, (short)(scoringMap[playerTurn] + 1) ) );
 			
 			addPlayHistory(History.historyType.kPieceMove, capturePiece, 0, 0, theEngine.positionForPiece(capturePiece), new Coord(-1, 0), nPt, nPt, 0, 0, 0, 0, false, false);
 			addPlayHistory(History.historyType.kAddToGraveyard, capturePiece, playerTurn, 0, nPt, nPt, nPt, nPt, 0, 0, 0, 0, false, false);
@@ -1978,7 +1977,7 @@ public sealed class ChessController
 			theEngine.movePieceOfIDToPosition(capturePiece, new Coord(-1, -1));
 
 			// View updates for a capture
-			viewMovePiece(capturePiece, new Coord(-1, -1), nPt, nPt, 0, (short)1, (short)1, false);
+			viewMovePiece(capturePiece, new Coord(-1, -1), nPt, nPt, 0, 1, 1, false);
 			viewAddGraveyardPiece(theEngine.typeForPiece(capturePiece), theEngine.playerForPiece(capturePiece), playerTurn, false);
 
 			short oldScore = playerScore[scoringMap[playerTurn]];
@@ -1989,10 +1988,10 @@ public sealed class ChessController
 			addPlayHistory(History.historyType.kChangeScore, 0, scoringMap[playerTurn], 0, nPt, nPt, nPt, nPt, oldScore, (short)(oldScore + moveValue), numKings[scoringMap[playerTurn]], numKings[scoringMap[playerTurn]], true, true);
 		  }
 		  else {
-			lastSequence.Add(new TouchEvent((short)0, aiMoveToPos.x, aiMoveToPos.y, (short)(scoringMap[playerTurn] + 1) ) );
+			lastSequence.Add(new TouchEvent(0, aiMoveToPos.x, aiMoveToPos.y, (short)(scoringMap[playerTurn] + 1) ) );
 		  }
 		  
-		  lastSequence.Add(new TouchEvent((short)12, 0, 0, (short)(scoringMap[playerTurn] + 1) ) );
+		  lastSequence.Add(new TouchEvent(12, 0, 0, (short)(scoringMap[playerTurn] + 1) ) );
 		  
 		  // See if the move was a promote
 		  if (theEngine.pieceCanPromote(aiMovePieceID)) {
@@ -2041,7 +2040,7 @@ public sealed class ChessController
 	  
 	  viewRemoveAllTargets();
 	  viewUntargetAllPieces();
-	  viewSetPlayerIndicator(false, (short)0, (short)0);
+	  viewSetPlayerIndicator(false, 0, 0);
 	  
 	  turnTimeout = false;
 	  doingHousekeeping = true;
@@ -2513,11 +2512,8 @@ public sealed class ChessController
 		  statsStr = statsStr + "00000";
 		  statsStr = statsStr + " ";          // A final spacer in case an address is needed.
 
-		  string curVars1 = scorePos.ToString();
-		  string curVars2 = playerRatingPlayer[scorePos].ToString();
-		  string curVars3 = pos.ToString();
 		  scoreStr        = playerScore[playerRatingPlayer[scorePos]].ToString("000");
-		  scoreStr        = (curVars1 + curVars2 + curVars3 + scoreStr);
+		  scoreStr        = (scorePos.ToString() + playerRatingPlayer[scorePos].ToString() + pos.ToString() + scoreStr);
 		  // Message layout: rank position, rating player, seat, score (3 digits), kings, alive
 		  // flag, rank, VPs (2 digits), three 32-character capture blocks, then the stats spacer.
 		  scoreStr        = scoreStr + numKings[playerRatingPlayer[scorePos]].ToString() + Convert.ToInt16(stillAlive[pos]).ToString() + playerRatingRank[scorePos].ToString();
