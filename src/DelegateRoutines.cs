@@ -369,39 +369,38 @@ public class DelegateRoutines : MonoBehaviour {
 
 		// we need to check gameWinnerStr which is a string of player nums indicating winning 
 		// player, perhaps more than 1
-		int tmp1 = 0;
-		int tmp2;
+		int winnerIndex = 0;
+		int winner;
 		for (int i = 0; i < 24; i++) {
-			tmp2 = int.Parse(gameWinnerStr.Substring(tmp1,1));
-			switch (tmp2) {
+			winner = int.Parse(gameWinnerStr.Substring(winnerIndex,1));
+			switch (winner) {
 			case 0:
-				Vector3 tmp3 = new Vector3(7.55f * Mathf.Cos(i * 6.28f / 24), 2.0f, 7.55f * Mathf.Sin(i * 6.28f / 24));
-				Transform poCapT = Instantiate(p1EndGameEffect, tmp3, Quaternion.identity) as Transform;
+				Vector3 effectPos = new Vector3(7.55f * Mathf.Cos(i * 6.28f / 24), 2.0f, 7.55f * Mathf.Sin(i * 6.28f / 24));
+				Transform effect = Instantiate(p1EndGameEffect, effectPos, Quaternion.identity) as Transform;
 
 				break;
 			case 1:
-				tmp3 = new Vector3(7.55f * Mathf.Cos(i * 6.28f / 24), 2.25f, 7.55f * Mathf.Sin(i * 6.28f / 24));
+				effectPos = new Vector3(7.55f * Mathf.Cos(i * 6.28f / 24), 2.25f, 7.55f * Mathf.Sin(i * 6.28f / 24));
 				// Turns each effect to face the ring direction. For example, i = 12 gives -90,
 				// which wraps to 270.
-				float tmp4 = 90.0f - (i / 24.0f) * 360.0f;
-				if (tmp4 > 360.0f) { tmp4 -= 360.0f; }
-				if (tmp4 < 0.0f) { tmp4 += 360.0f; }
-				poCapT = Instantiate(p2EndGameEffect, tmp3, Quaternion.identity) as Transform;
-				Vector3 tmp5 = new Vector3(0.0f, tmp4, 0.0f);
-				poCapT.eulerAngles = tmp5;
+				float yAngle = 90.0f - (i / 24.0f) * 360.0f;
+				if (yAngle > 360.0f) { yAngle -= 360.0f; }
+				if (yAngle < 0.0f) { yAngle += 360.0f; }
+				effect = Instantiate(p2EndGameEffect, effectPos, Quaternion.identity) as Transform;
+				effect.eulerAngles = new Vector3(0.0f, yAngle, 0.0f);
 				break;
 			case 2:
-				tmp3 = new Vector3(7.55f * Mathf.Cos(i * 6.28f / 24), 2.5f, 7.55f * Mathf.Sin(i * 6.28f / 24));
-				poCapT = Instantiate(p3EndGameEffect, tmp3, Quaternion.identity) as Transform;
+				effectPos = new Vector3(7.55f * Mathf.Cos(i * 6.28f / 24), 2.5f, 7.55f * Mathf.Sin(i * 6.28f / 24));
+				effect = Instantiate(p3EndGameEffect, effectPos, Quaternion.identity) as Transform;
 				break;
 			case 3:
-				tmp3 = new Vector3(7.6f * Mathf.Cos(i * 6.28f / 24), 0.0f, 7.6f * Mathf.Sin(i * 6.28f / 24));
-				poCapT = Instantiate(p4CaptureEffect, tmp3, Quaternion.identity) as Transform;
+				effectPos = new Vector3(7.6f * Mathf.Cos(i * 6.28f / 24), 0.0f, 7.6f * Mathf.Sin(i * 6.28f / 24));
+				effect = Instantiate(p4CaptureEffect, effectPos, Quaternion.identity) as Transform;
 				break;
 			}
-			tmp1++;
-			if (tmp1 >= gameWinnerStr.Length) {
-				tmp1 = 0;
+			winnerIndex++;
+			if (winnerIndex >= gameWinnerStr.Length) {
+				winnerIndex = 0;
 			}
 		}
 	}

@@ -606,7 +606,7 @@ public class GUIScript : MonoBehaviour
 		}
 		ChessController.Instance.savePrefs();
 		GameObject DelegateObj = GameObject.Find("Delegate");
-		DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>() as DelegateRoutines;
+		DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>();
 		DelegateRoutinesScript.ChangeAllPiecesMeshQuality();
 	}
 	
@@ -624,7 +624,7 @@ public class GUIScript : MonoBehaviour
 		}
 		ChessController.Instance.savePrefs();
 		GameObject DelegateObj = GameObject.Find("Delegate");
-		DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>() as DelegateRoutines;
+		DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>();
 		DelegateRoutinesScript.SetEnvEffects();
 	}
 	
@@ -636,9 +636,9 @@ public class GUIScript : MonoBehaviour
 	{	// Check to make sure this isn't called when the panel is becoming open.
 		if(prefsPanelOpen == true)
 		{
-			Globals.musicVol = (float)(musicVolSlider.Value);
+			Globals.musicVol = musicVolSlider.Value;
 			GameObject DelegateObj = GameObject.Find("Delegate");
-			DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>() as DelegateRoutines;
+			DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>();
 			DelegateRoutinesScript.SetMusicVol(musicVolSlider.Value.ToString());
 			ChessController.Instance.savePrefs();
 		}
@@ -648,7 +648,7 @@ public class GUIScript : MonoBehaviour
 	{	// Check to make sure this isn't called when the panel is becoming open.
 		if(prefsPanelOpen == true)
 		{
-			Globals.sfxVol = (float)(sfxVolSlider.Value);
+			Globals.sfxVol = sfxVolSlider.Value;
 			ChessController.Instance.savePrefs();
 		}
 	}

@@ -342,8 +342,7 @@ public class GameSetup : MonoBehaviour {
 			SetRulesType();
 
 			// set up game vars string
-			int tempP1 = Mathf.Clamp(Globals.p1Type, 0, 1);
-			tableConfigStr = tempP1.ToString()
+			tableConfigStr = Mathf.Clamp(Globals.p1Type, 0, 1).ToString()
 					+ Mathf.Clamp(Globals.p2Type, 0, 1).ToString()
 					+ Mathf.Clamp(Globals.p3Type, 0, 1).ToString()
 					+ Mathf.Clamp(Globals.p4Type, 0, 1).ToString();
@@ -1124,7 +1123,7 @@ public class GameSetup : MonoBehaviour {
 
 	private void ToggleColors() {
 		if (!disableControls && numPlayers > 1) {
-			bool thisOne = true;
+			bool searching = true;
 			// Same seat/variation key as in setupPlayers. The loop steps to the next key whose
 			// player count matches numPlayers, wrapping past 63 to 0. It ends because the current
 			// layout always has at least one matching key.
@@ -1134,13 +1133,13 @@ public class GameSetup : MonoBehaviour {
 					Mathf.Clamp(Globals.p3Type, 0, 1) * 4 +
 					Mathf.Clamp(Globals.p4Type, 0, 1) * 8;
 
-			while (thisOne) {
+			while (searching) {
 				tempStateNum++;
 				if (tempStateNum > 63) {
 					tempStateNum = 0;
 				}
 				if (gameNumPlayers[tempStateNum] == numPlayers) {
-					thisOne = false;
+					searching = false;
 				}
 			}
 			// Unpacks the chosen key back into seat types. Every occupied seat becomes 1, so any
@@ -1180,8 +1179,7 @@ public class GameSetup : MonoBehaviour {
 			}
 
 			// set up game vars string
-			int tempP1 = Mathf.Clamp(Globals.p1Type, 0, 1);
-			tableConfigStr = tempP1.ToString()
+			tableConfigStr = Mathf.Clamp(Globals.p1Type, 0, 1).ToString()
 					+ Mathf.Clamp(Globals.p2Type, 0, 1).ToString()
 					+ Mathf.Clamp(Globals.p3Type, 0, 1).ToString()
 					+ Mathf.Clamp(Globals.p4Type, 0, 1).ToString();
@@ -1481,9 +1479,9 @@ public class GameSetup : MonoBehaviour {
 		int rangeStart = 101 + (thePlayer - 1) * 20;
 		int rangeEnd = 116 + (thePlayer - 1) * 20;
 		for (int thePiece = rangeStart; thePiece <= rangeEnd; thePiece++) {
-			GameObject tempBishop = GameObject.Find("Piece" + thePiece.ToString());
-			if (tempBishop != null) {
-				tempBishop.renderer.enabled = enabled;
+			GameObject piece = GameObject.Find("Piece" + thePiece.ToString());
+			if (piece != null) {
+				piece.renderer.enabled = enabled;
 			}
 		}
 	}

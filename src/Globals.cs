@@ -312,7 +312,7 @@ public class Globals : MonoBehaviour {
 			} else {
 				// The elapsed time is halved so t runs from 0 to 1 over the two seconds, then
 				// eased by SmoothStep.
-				float t = Mathf.SmoothStep(0, 1, (float)((Time.time - pdMoveStart)*.5f));
+				float t = Mathf.SmoothStep(0, 1, (Time.time - pdMoveStart)*.5f);
 				// Clerp takes the short way around the circle, so the camera never swings through
 				// more than half a turn.
 				degree = Clerp (pdMoveFromDegree, pdMoveToDegree, t);

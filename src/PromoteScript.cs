@@ -22,13 +22,9 @@ public class PromoteScript : MonoBehaviour {
 	    GameObject p3=GameObject.Find("Promote3");
 	    // Characters 1-2 hold x and 3-4 hold y, so the string needs at least five characters;
 	    // character 0 is skipped. For example "P0307" gives x=3, y=7.
-	    string xstr=promoteStr.Substring(1,2);
-	    string ystr=promoteStr.Substring(3,2);
 	    Vector2 coord=new Vector2();
-	    float x=float.Parse(xstr);
-	    float y=float.Parse(ystr);
-	    coord.x=x;
-	    coord.y=y;
+	    coord.x=float.Parse(promoteStr.Substring(1,2));
+	    coord.y=float.Parse(promoteStr.Substring(3,2));
 	    Vector3 targetPoint=Globals.xyToPosition(coord);
 	    // The four options sit 0.8 apart, centred on the target square at -1.2, -0.4, +0.4, +1.2,
 	    // all at height 1.3.
