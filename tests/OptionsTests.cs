@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 4, 5 and 6: rules, settings that last, info panels.</summary>
+/// <summary>Rules, settings that last, info panels.</summary>
 public class OptionsTests
 {
 	static string Mesh(string piece)

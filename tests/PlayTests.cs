@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 14 to 19: game end, review, tools panel, free movement, board camera, exit.</summary>
+/// <summary>Game end, review, tools panel, free movement, board camera, exit.</summary>
 public class PlayTests
 {
 	/// <summary>A pawn move for seat 1 (Purple) or 2 (Blue): piece, target, start and end cells.</summary>

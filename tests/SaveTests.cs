@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 20, 21 and 22, behind the lite check: save, load, online buttons.</summary>
+/// <summary>Save, load, online buttons, behind the lite check.</summary>
 public class SaveTests
 {
 	static string Slot(int slot, string label)

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1, 2, 3 and 7: the intro, the setup table, the preview and starting a local game.</summary>
+/// <summary>The intro, the setup table, the preview and starting a local game.</summary>
 public class SetupTests
 {
 	[Fact]

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 8, 9, 10, 11 and 13: turns in Scene0, human and AI.</summary>
+/// <summary>Turns in Scene0, human and AI.</summary>
 public class TurnTests
 {
 	/// <summary>Plays the purple moves in order, Blue answering with its own, until Purple is to move.</summary>
