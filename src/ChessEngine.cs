@@ -400,35 +400,35 @@ public sealed class ChessEngine
 
     public void setTimeoutTarget() 
     {
-        Int16 enemyPiecesCount = 0;
+        Int16 movablePiecesCount = 0;
         foreach (var thePiece in thePieces)
         {
             if (numTargetsForPiece(thePiece.Key) != 0) 
-                enemyPiecesCount++;
+                movablePiecesCount++;
         }
 			
         System.Random rnd = new System.Random();
-        Int16 rPIndex = (Int16)rnd.Next(1,enemyPiecesCount+1);
+        Int16 rPIndex = (Int16)rnd.Next(1,movablePiecesCount+1);
 			
-        Int16 ePCount = 0;
-        Int16 ePID = 0;
+        Int16 mPCount = 0;
+        Int16 mPID = 0;
 			
         foreach (var thePiece in thePieces)
         {
             if (numTargetsForPiece(thePiece.Key) != 0)
             {
-                ePCount++;
-                if (ePCount == rPIndex) {
-                    ePID = thePiece.Key;
+                mPCount++;
+                if (mPCount == rPIndex) {
+                    mPID = thePiece.Key;
                 }
             }
         }
 			
-        rPIndex = (Int16)rnd.Next(targetingListForPiece(ePID).Count);
+        rPIndex = (Int16)rnd.Next(targetingListForPiece(mPID).Count);
 			
-        Target aTarget = targetingListForPiece(ePID)[rPIndex];
+        Target aTarget = targetingListForPiece(mPID)[rPIndex];
 			
-        timeoutPID = ePID;
+        timeoutPID = mPID;
         timeoutTarget.tPieceID = aTarget.tPieceID;
         timeoutTarget.tPos = new Coord(aTarget.tPos.x, aTarget.tPos.y);
         timeoutTarget.tType = aTarget.tType;
@@ -640,13 +640,13 @@ public sealed class ChessEngine
         theChessPiece.piecePosition = new Coord(targetPt.x,targetPt.y);
         updateTargetingGridArrays(targetPt, sourcePt, theChessPiece.getPieceType(), theChessPiece.piecePlayer);
 
-        Boolean aBool = !kingIsInCheck(theChessPiece.piecePlayer);
+        Boolean checkFree = !kingIsInCheck(theChessPiece.piecePlayer);
 
         theChessPiece.piecePosition = new Coord(sourcePt.x,sourcePt.y);
 
         restoreTempBoardArrays();
 
-        return aBool;
+        return checkFree;
     }
 
     public void updatePieceTargets(ChessPiece theChessPiece)
@@ -694,10 +694,10 @@ public sealed class ChessEngine
                                 if (passTest)
                                 {		// if target square exists and can be navigated by movement
 
-                                    var aBool = moveIsCheckFree(theChessPiece, theChessPiece.piecePosition, inCoordTransform(aTestPoint));
+                                    var checkFree = moveIsCheckFree(theChessPiece, theChessPiece.piecePosition, inCoordTransform(aTestPoint));
 											
                                     aTestPoint = inCoordTransform(aTestPoint);
-                                    if (aBool)
+                                    if (checkFree)
                                     {		// if this move will not put king in check....
 
                                         if (!(aTestPoint.x == thePos.x && aTestPoint.y == thePos.y))
@@ -732,11 +732,11 @@ public sealed class ChessEngine
                                 if (passTest)
                                 {   // if target square exists and can be navigated by movement
 
-                                    var aBool = moveIsCheckFree(theChessPiece, theChessPiece.piecePosition, inCoordTransform(aTestPoint));
+                                    var checkFree = moveIsCheckFree(theChessPiece, theChessPiece.piecePosition, inCoordTransform(aTestPoint));
 										
                                     aTestPoint = inCoordTransform(aTestPoint);
 										
-                                    if (aBool)
+                                    if (checkFree)
                                     {// if this move will not put king in check......
 
                                         if (!(aTestPoint.x == thePos.x && aTestPoint.y == thePos.y))
@@ -760,8 +760,8 @@ public sealed class ChessEngine
                     if (aTestPoint.x != -1 && !positionIsOccupiedByPieceOtherThan(aTestPoint,-1))
                     {// if there is a valid secret passage AND target position is NOT occupied by a piece
 
-                        var aBool = moveIsCheckFree(theChessPiece, theChessPiece.piecePosition, inCoordTransform(aTestPoint));
-                        if (aBool)
+                        var checkFree = moveIsCheckFree(theChessPiece, theChessPiece.piecePosition, inCoordTransform(aTestPoint));
+                        if (checkFree)
                         {// if this move will not put king in check...
                             addTargetForPiece(theChessPiece,aTestPoint,0,0,1,thePosi);
                         }
@@ -805,7 +805,7 @@ public sealed class ChessEngine
                                 if (theChessPiece.getPieceType() == 1)
                                     kingPos[activePlayer] = new Coord(aTestPoint.x,aTestPoint.y);
 
-                                var aBool = !kingIsInCheck(activePlayer);
+                                var checkFree = !kingIsInCheck(activePlayer);
 
                                 theChessPiece.piecePosition  = new Coord(storePos.x,storePos.y);
 
@@ -813,7 +813,7 @@ public sealed class ChessEngine
 
                                 restoreTempBoardArrays();
 
-                                if (aBool)
+                                if (checkFree)
                                 { // if doing this move attack will not put player in check
 
                                     if (!(aTestPoint.x == thePos.x && aTestPoint.y == thePos.y))
@@ -865,7 +865,7 @@ public sealed class ChessEngine
                             if (theChessPiece.getPieceType() == 1)
                                 kingPos[activePlayer] = new Coord(aTestPoint.x,aTestPoint.y);
 
-                            var aBool = !kingIsInCheck(activePlayer);
+                            var checkFree = !kingIsInCheck(activePlayer);
 
                             theChessPiece.piecePosition  = new Coord(storePos.x,storePos.y);
 
@@ -873,7 +873,7 @@ public sealed class ChessEngine
 
                             restoreTempBoardArrays();
 
-                            if (aBool)
+                            if (checkFree)
                             { // if doing this move attack will not put player in check
 
                                 addTargetForPiece(theChessPiece,aTestPoint,1,removePiece,1,thePosi);

@@ -157,10 +157,10 @@ public class DelegateRoutines : MonoBehaviour {
 				kingSpotLight.light.enabled = false;
 				// The flag makes the checkmated king attackable only once per sequence.
 				if (!deathKnellAttackInited) {
-					GameObject poPiece = GameObject.Find(deathKnellKingPiece);
-					if (poPiece != null) {
-						PieceScript poP = poPiece.GetComponent<PieceScript>();
-						poP.SetAttackable(deathKnellCMPlayer.ToString());
+					GameObject kingPiece = GameObject.Find(deathKnellKingPiece);
+					if (kingPiece != null) {
+						PieceScript kingScript = kingPiece.GetComponent<PieceScript>();
+						kingScript.SetAttackable(deathKnellCMPlayer.ToString());
 					}
 					deathKnellAttackInited = true;
 				}
@@ -333,8 +333,8 @@ public class DelegateRoutines : MonoBehaviour {
 		deathKnellKingPiece = "Piece" + kingPosStr.Substring(4,3);
 		deathKnellCMPlayer = int.Parse(kingPosStr.Substring(7)) + 1;
 		
-		Vector3 poPos = Globals.xyToPosition(new Vector2(float.Parse(kingPosStr.Substring(0,2)), float.Parse(kingPosStr.Substring(2,2))));
-		kingSpotLight.transform.position = new Vector3(poPos.x, 6.0f, poPos.z);
+		Vector3 kingPos = Globals.xyToPosition(new Vector2(float.Parse(kingPosStr.Substring(0,2)), float.Parse(kingPosStr.Substring(2,2))));
+		kingSpotLight.transform.position = new Vector3(kingPos.x, 6.0f, kingPos.z);
 		deathKnellState = 1;
 		deathKnellStartTime = Time.time;
 
