@@ -2146,11 +2146,11 @@ public sealed class ChessController
 	  {
 		// Check the next player turn and if turnCounter has been exceeded
 		
-		bool foundNextPlayer = true;
+		bool lookingForNextPlayer = true;
 		nextPlayerTurn = playerTurn;
 		nextTurnCounter = turnCounter;
 		
-		while (foundNextPlayer) {
+		while (lookingForNextPlayer) {
 		  
 		  // Start a new player
 		  nextPlayerTurn ++;
@@ -2163,7 +2163,7 @@ public sealed class ChessController
 		  
 		  // Set the game state if a player is alive (by manner of size - return if !0)
 		  if (stillAlive[nextPlayerTurn]) 
-			foundNextPlayer = false;
+			lookingForNextPlayer = false;
 		}
 		
 		// We can't end the game because of a tie, so carry on
