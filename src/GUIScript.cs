@@ -477,11 +477,7 @@ public class GUIScript : MonoBehaviour
 	/// </summary>
 	private void ShowPage3()
 	{	// Load Menu
-		GameObject OverwriteButton;
-		OverwriteButton = GameObject.Find("Overwrite");
-		UIButton myUIButton;
-		myUIButton = OverwriteButton.GetComponent<UIButton>();
-		myUIButton.controlIsEnabled = false;
+		GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = false;
 		
 		LaunchXCode.getSaveGameNames();
 
@@ -605,9 +601,7 @@ public class GUIScript : MonoBehaviour
 			break;
 		}
 		ChessController.Instance.savePrefs();
-		GameObject DelegateObj = GameObject.Find("Delegate");
-		DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>();
-		DelegateRoutinesScript.ChangeAllPiecesMeshQuality();
+		GameObject.Find("Delegate").GetComponent<DelegateRoutines>().ChangeAllPiecesMeshQuality();
 	}
 	
 	private void ToggleEnvEffects()
@@ -623,9 +617,7 @@ public class GUIScript : MonoBehaviour
 			envEffectsB.Text = "Environment Effects [#00FF00]On";
 		}
 		ChessController.Instance.savePrefs();
-		GameObject DelegateObj = GameObject.Find("Delegate");
-		DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>();
-		DelegateRoutinesScript.SetEnvEffects();
+		GameObject.Find("Delegate").GetComponent<DelegateRoutines>().SetEnvEffects();
 	}
 	
 	/// <summary>
@@ -637,9 +629,7 @@ public class GUIScript : MonoBehaviour
 		if(prefsPanelOpen == true)
 		{
 			Globals.musicVol = musicVolSlider.Value;
-			GameObject DelegateObj = GameObject.Find("Delegate");
-			DelegateRoutines DelegateRoutinesScript = DelegateObj.GetComponent<DelegateRoutines>();
-			DelegateRoutinesScript.SetMusicVol(musicVolSlider.Value.ToString());
+			GameObject.Find("Delegate").GetComponent<DelegateRoutines>().SetMusicVol(musicVolSlider.Value.ToString());
 			ChessController.Instance.savePrefs();
 		}
 	}
@@ -666,11 +656,7 @@ public class GUIScript : MonoBehaviour
 		else
 		{
 			lastTrySavePos = 0;
-			GameObject OverwriteButton;
-			OverwriteButton = GameObject.Find("Overwrite");
-			UIButton myUIButton;
-			myUIButton = OverwriteButton.GetComponent<UIButton>();
-			myUIButton.controlIsEnabled = true;
+			GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = true;
 		}
 	}
 	
@@ -683,11 +669,7 @@ public class GUIScript : MonoBehaviour
 		else
 		{
 			lastTrySavePos = 1;
-			GameObject OverwriteButton;
-			OverwriteButton = GameObject.Find("Overwrite");
-			UIButton myUIButton;
-			myUIButton = OverwriteButton.GetComponent<UIButton>();
-			myUIButton.controlIsEnabled = true;
+			GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = true;
 		}
 	}
 	
@@ -700,11 +682,7 @@ public class GUIScript : MonoBehaviour
 		else
 		{
 			lastTrySavePos = 2;
-			GameObject OverwriteButton;
-			OverwriteButton = GameObject.Find("Overwrite");
-			UIButton myUIButton;
-			myUIButton = OverwriteButton.GetComponent<UIButton>();
-			myUIButton.controlIsEnabled = true;
+			GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = true;
 		}
 	}
 	
@@ -717,11 +695,7 @@ public class GUIScript : MonoBehaviour
 		else
 		{
 			lastTrySavePos = 3;
-			GameObject OverwriteButton;
-			OverwriteButton = GameObject.Find("Overwrite");
-			UIButton myUIButton;
-			myUIButton = OverwriteButton.GetComponent<UIButton>();
-			myUIButton.controlIsEnabled = true;
+			GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = true;
 		}
 	}
 	
@@ -734,11 +708,7 @@ public class GUIScript : MonoBehaviour
 		else
 		{
 			lastTrySavePos = 4;
-			GameObject OverwriteButton;
-			OverwriteButton = GameObject.Find("Overwrite");
-			UIButton myUIButton;
-			myUIButton = OverwriteButton.GetComponent<UIButton>();
-			myUIButton.controlIsEnabled = true;
+			GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = true;
 		}
 	}
 	
@@ -748,11 +718,7 @@ public class GUIScript : MonoBehaviour
 	/// </summary>
 	private void OverwriteSave()
 	{
-		GameObject OverwriteButton;
-		OverwriteButton = GameObject.Find("Overwrite");
-		UIButton myUIButton;
-		myUIButton = OverwriteButton.GetComponent<UIButton>();
-		myUIButton.controlIsEnabled = false;
+		GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = false;
 		SendSaveGameInSlot(lastTrySavePos);
 	}
 	
@@ -762,11 +728,7 @@ public class GUIScript : MonoBehaviour
 	/// </summary>
 	private void SendSaveGameInSlot(int gameSlot)
 	{
-		GameObject OverwriteButton;
-		OverwriteButton = GameObject.Find("Overwrite");
-		UIButton myUIButton;
-		myUIButton = OverwriteButton.GetComponent<UIButton>();
-		myUIButton.controlIsEnabled = false;
+		GameObject.Find("Overwrite").GetComponent<UIButton>().controlIsEnabled = false;
 		
 		LaunchXCode.saveGameInSlot(gameSlot);
 		LaunchXCode.getSaveGameNames();
@@ -849,10 +811,7 @@ public class GUIScript : MonoBehaviour
 			LoadPlayer4.renderer.enabled = true;
 		}
 		
-		GameObject LoadGame = GameObject.Find("LoadSlot"+slotNum.ToString()+"/LoadSlotButton");
-		UIButton myUIButton;
-		myUIButton = LoadGame.GetComponent<UIButton>();
-		myUIButton.controlIsEnabled = true;
+		GameObject.Find("LoadSlot"+slotNum.ToString()+"/LoadSlotButton").GetComponent<UIButton>().controlIsEnabled = true;
 		
 		// The stored turn is what Save0..Save4 test. A nonzero turn asks for overwrite
 		// confirmation instead of saving at once. A slot never reported here keeps its old value,

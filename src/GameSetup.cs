@@ -769,9 +769,7 @@ public class GameSetup : MonoBehaviour {
 	private void SetMusicVol() {
 		if (settingsPanelOpen) {
 			Globals.musicVol = musicVolSlider.Value;
-			GameObject Delegate = GameObject.Find("Delegate");
-			GameSetupDelegateRoutines DelegateScript = Delegate.gameObject.GetComponent<GameSetupDelegateRoutines>();
-			DelegateScript.SetMusicVol(musicVolSlider.Value.ToString());
+			GameObject.Find("Delegate").GetComponent<GameSetupDelegateRoutines>().SetMusicVol(musicVolSlider.Value.ToString());
 			ChessController.Instance.savePrefs();
 		}
 	}

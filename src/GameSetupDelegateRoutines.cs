@@ -106,10 +106,8 @@ public class GameSetupDelegateRoutines : MonoBehaviour
 	{
 		Globals.musicVol = float.Parse(vString);
 		
-		GameObject		Soundtrack;
-		Soundtrack = GameObject.Find("Soundtrack");
 		// Volume is scaled to a quarter, so a musicVol of 1 gives 0.25.
-		Soundtrack.audio.volume = 0.25f * Globals.musicVol;
+		GameObject.Find("Soundtrack").audio.volume = 0.25f * Globals.musicVol;
 	}
 	
 	public void SetSFXVol(string vString)
